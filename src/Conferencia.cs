@@ -1,0 +1,161 @@
+using System.Data;
+
+namespace BrateVel
+{
+    public class Conferencia
+    {
+        public DataTable RecuperaPedidos(string matricula)
+        {
+            DataTable dt = new DataTable();
+            BancoDados BD = new BancoDados();
+            string Comando = @" select c.numped, 
+                                       decode(c.numcar, 0, '', to_char(c.numcar)) numcar,
+                                       i.codprod,
+                                       i.codauxiliar,
+                                       i.qt
+                                  from pcpedc c, pcpedi i
+                                 where c.codfuncconf = {0}
+                                   and c.dtfinalcheckout is null
+                                   and i.dtcancel is null
+                                    and nvl(i.qt,0) > 0
+                                   and c.numped = i.numped";
+
+            dt = BD.ExecutaComando(string.Format(Comando, matricula));
+
+            foreach (System.Data.DataRow dr in dt.Rows)
+            {
+                string AtualizaInicio = string.Format(@"update pcpedc set dtinicialcheckout = sysdate where numped = {0}", dr["numped"].ToString());
+
+                BD.ExecutaComandoNonQuery(AtualizaInicio);
+            }
+
+            return dt;
+        }
+
+        public DataTable RecuperaPedidosCab(string matricula)
+        {
+            DataTable dt = new DataTable();
+            BancoDados BD = new BancoDados();
+            string Comando = @" select distinct c.numped, 
+                                       decode(c.numcar, 0, '', to_char(c.numcar)) numcar
+                                  from pcpedc c, pcpedi i
+                                 where c.codfuncconf = {0}
+                                   and c.dtfinalcheckout is null
+                                    and i.dtcancel is null
+                                    and nvl(i.qt,0) > 0
+                                   and c.numped = i.numped";
+
+            dt = BD.ExecutaComando(string.Format(Comando, matricula));
+
+            return dt;
+        }
+
+        public DataTable RecuperaPedidosProdPed(string matricula, string codigo, string numped)
+        {
+            DataTable dt = new DataTable();
+            BancoDados BD = new BancoDados();
+            string Comando = @" select i.codprod, i.codauxiliar, i.qt, p.descricao produto, e.embalagem
+                                  from pcpedc c, pcpedi i, pcprodut p, pcembalagem e
+                                 where c.codfuncconf = {0}
+                                   and c.dtfinalcheckout is null
+                                   and c.numped = i.numped
+                                   and p.codprod = i.codprod
+                                   and e.codauxiliar = i.codauxiliar
+                                   and e.codfilial = c.codfilial
+                                   and i.dtcancel is null
+                                    and nvl(i.qt,0) > 0";
+
+            if (!string.IsNullOrEmpty(codigo))
+            {
+                Comando += " and i.codauxiliar = " + codigo;
+            }
+
+            if (!string.IsNullOrEmpty(numped))
+            {
+                Comando += " and c.numped = " + numped;
+            }
+
+            dt = BD.ExecutaComando(string.Format(Comando, matricula));
+
+            if (dt.Rows.Count == 0)
+            {
+                Comando = @" select i.codprod, i.codauxiliar, i.qt, p.descricao produto, e.embalagem
+                                  from pcpedc c, pcpedi i, pcprodut p, pcembalagem e
+                                 where c.codfuncconf = {0}
+                                   and c.dtfinalcheckout is null
+                                   and c.numped = i.numped
+                                   and p.codprod = i.codprod
+                                   and e.codauxiliar = i.codauxiliar
+                                   and e.codfilial = c.codfilial
+                                   and i.dtcancel is null
+                                    and nvl(i.qt,0) > 0";
+                if (!string.IsNullOrEmpty(codigo))
+                {
+                    Comando += " and i.codprod = " + codigo;
+                }
+
+                if (!string.IsNullOrEmpty(numped))
+                {
+                    Comando += " and c.numped = " + numped;
+                }
+                dt = BD.ExecutaComando(string.Format(Comando, matricula));
+            }
+
+            return dt;
+        }
+
+        public DataTable RecuperaPedidosProdCar(string matricula, string codigo, string numcar)
+        {
+            DataTable dt = new DataTable();
+            BancoDados BD = new BancoDados();
+            string Comando = @" select i.codprod, i.codauxiliar, i.qt, p.descricao produto, e.embalagem
+                                  from pcpedc c, pcpedi i, pcprodut p, pcembalagem e
+                                 where c.codfuncconf = {0}
+                                   and c.dtfinalcheckout is null
+                                   and c.numped = i.numped
+                                   and p.codprod = i.codprod
+                                   and e.codauxiliar = i.codauxiliar
+                                   and e.codfilial = c.codfilial
+                                   and i.dtcancel is null
+                                    and nvl(i.qt,0) > 0";
+
+            if (!string.IsNullOrEmpty(codigo))
+            {
+                Comando += " and i.codauxiliar = " + codigo;
+            }
+
+            if (!string.IsNullOrEmpty(numcar))
+            {
+                Comando += " and c.numcar = " + numcar;
+            }
+
+            dt = BD.ExecutaComando(string.Format(Comando, matricula));
+
+            if (dt.Rows.Count == 0)
+            {
+                Comando = @" select i.codprod, i.codauxiliar, i.qt, p.descricao produto, e.embalagem
+                                  from pcpedc c, pcpedi i, pcprodut p, pcembalagem e
+                                 where c.codfuncconf = {0}
+                                   and c.dtfinalcheckout is null
+                                   and c.numped = i.numped
+                                   and p.codprod = i.codprod
+                                   and e.codauxiliar = i.codauxiliar
+                                   and e.codfilial = c.codfilial
+                                   and i.dtcancel is null
+                                    and nvl(i.qt,0) > 0";
+                if (!string.IsNullOrEmpty(codigo))
+                {
+                    Comando += " and i.codprod = " + codigo;
+                }
+
+                if (!string.IsNullOrEmpty(numcar))
+                {
+                    Comando += " and c.numcar = " + numcar;
+                }
+                dt = BD.ExecutaComando(string.Format(Comando, matricula));
+            }
+
+            return dt;
+        }
+    }
+}
