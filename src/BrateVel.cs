@@ -4,7 +4,6 @@ using System.Data;
 using System.Globalization;
 using System.Web;
 using System.Web.Services;
-using Oracle.DataAccess.Types;
 using Oracle.DataAccess.Client;
 
 namespace BrateVel

@@ -25,9 +25,10 @@ namespace BrateVel
         {
             DataTable dtTmp = new DataTable();
             String strConexao = System.Configuration.ConfigurationManager.ConnectionStrings["Conex"].ConnectionString;
-            // The configured string is stored encrypted and must be decrypted before it can be
-            // used. A value that is not Base64 makes Convert.FromBase64String throw here.
-            StringConexao = BancoDados.Descriptografar(strConexao, true);
+            // The configured string is stored encrypted by the configuration page, with
+            // Criptografia's key, and must be decrypted with the same class before it can be used.
+            // A value that is not Base64 makes Convert.FromBase64String throw here.
+            StringConexao = Criptografia.Descriptografar(strConexao, true);
             return new OracleConnection(StringConexao);
         }
 
@@ -386,6 +387,9 @@ namespace BrateVel
             ConnectionStringsSection section = config.ConnectionStrings;
             section.ConnectionStrings["Conex"].ConnectionString = comando;
             config.Save();
+            // As IIS does on a change of web.config, the application restarts, so the next request
+            // reads the saved connection; some hosts do not restart it by themselves.
+            HttpRuntime.UnloadAppDomain();
         }
 
 

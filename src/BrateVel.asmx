@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="BrateVel.asmx.cs" Class="BrateVel.CyroNex" %>

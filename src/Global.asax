@@ -1,0 +1,1 @@
+<%@ Application Inherits="Parametricao.Global" Language="C#" %>
