@@ -26,4 +26,4 @@ if ! sql -e "select 1" >/dev/null 2>&1; then
   for _ in $(seq 60); do sql -e "select 1" >/dev/null 2>&1 && break; sleep 1; done
 fi
 sql -e "CREATE USER IF NOT EXISTS '$DB_USER'@'127.0.0.1' IDENTIFIED BY '$DB_PASSWORD';
-        GRANT ALL ON *.* TO '$DB_USER'@'127.0.0.1'"
+        GRANT ALL ON *.* TO '$DB_USER'@'127.0.0.1' WITH GRANT OPTION"
