@@ -29,6 +29,7 @@ namespace BrateVel
                 BD.ExecutaComandoNonQuery(AtualizaInicio);
             }
 
+            dt.TableName = "PEDIDOS";
             return dt;
         }
 
@@ -47,6 +48,7 @@ namespace BrateVel
 
             dt = BD.ExecutaComando(string.Format(Comando, matricula));
 
+            dt.TableName = "PEDIDOSCAB";
             return dt;
         }
 
@@ -101,6 +103,7 @@ namespace BrateVel
                 dt = BD.ExecutaComando(string.Format(Comando, matricula));
             }
 
+            dt.TableName = "PEDIDOSPRODPED";
             return dt;
         }
 
@@ -155,6 +158,7 @@ namespace BrateVel
                 dt = BD.ExecutaComando(string.Format(Comando, matricula));
             }
 
+            dt.TableName = "PEDIDOSPRODCAR";
             return dt;
         }
     }

@@ -1,4 +1,5 @@
 using System.Data;
+using Oracle.DataAccess.Client;
 
 namespace BrateVel
 {
@@ -43,7 +44,7 @@ namespace BrateVel
                 r["PROXNUMPESQUISA"] = Retorno.Rows[0]["PROXNUMPESQUISA"].ToString();
             }
 
-            Retorno = BD.ExecutaComando(string.Format(Comando,codfilial));
+            Retorno = BD.ExecutaComando("select valor from pcparametrorf where nome = 'UTILIZACONFERENCIA' and codfilial = :codfilial", new OracleParameter("codfilial", codfilial));
             if (Retorno.Rows.Count > 0)
             {
                 r["UTILIZACONFERENCIA"] = Retorno.Rows[0]["VALOR"].ToString();

@@ -3,11 +3,13 @@ using System.Data;
 using System.Web;
 using System.Linq;
 using System.Data.OleDb;
+using System.Web.Services;
 
 namespace BrateVel
 {
     public class IxverencaoItautec
     {
+        [WebMethod]
         public RETURNCUSTOMER CONSULTACLIENTE(string CGCCLI, string EMPCONV, string CODEMPRESA, string CODFILIAL)
         {
             LimpaLog();

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="IxverencaoItautec.cs" Class="BrateVel.IxverencaoItautec" %>
