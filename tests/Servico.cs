@@ -183,6 +183,14 @@ namespace BrateVel.Tests
         protected Dados Processa(string nome, DataTable tabela, string codigo = null, string codigo2 = null, string codigo3 = null, string filial = "1", string matricula = "10", string retorno = null) =>
             Cliente.ProcessaInformacao(new Dados { Nome = nome, Codigo = codigo, Codigo2 = codigo2, Codigo3 = codigo3, CodFilial = filial, Matricula = matricula, Tabela = tabela, Retorno = retorno });
 
+        /// <summary>One column of a table, each value as invariant text.</summary>
+        protected static string[] Coluna(DataTable t, string coluna) =>
+            t.Rows.Cast<DataRow>().Select(r => Convert.ToString(r[coluna], System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+
+        /// <summary>Two columns of a table, each row as "a:b", sorted.</summary>
+        protected static string[] Pares(DataTable t, string a, string b) =>
+            Coluna(t, a).Zip(Coluna(t, b), (x, y) => x + ":" + y).OrderBy(x => x).ToArray();
+
         /// <summary>A table named T with the given columns (all text, as the device sends them) and rows.</summary>
         protected static DataTable Tabela(string colunas, params object[][] linhas)
         {
