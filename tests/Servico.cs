@@ -87,6 +87,10 @@ namespace BrateVel.Tests
             var tabela = new DataTable();
             using (var conexao = Abrir())
             using (var cmd = Comando(conexao, sql, valores)) new MySqlDataAdapter(cmd).Fill(tabela);
+            // Decimals without trailing zeros, as the service answers them: 27.000000 reads 27.
+            foreach (DataRow linha in tabela.Rows)
+                foreach (DataColumn c in tabela.Columns)
+                    if (linha[c] is decimal d) linha[c] = d / 1.000000000000000000000000000000000m;
             return tabela;
         }
 
@@ -190,6 +194,10 @@ namespace BrateVel.Tests
         /// <summary>Two columns of a table, each row as "a:b", sorted.</summary>
         protected static string[] Pares(DataTable t, string a, string b) =>
             Coluna(t, a).Zip(Coluna(t, b), (x, y) => x + ":" + y).OrderBy(x => x).ToArray();
+
+        /// <summary>Each row as its values joined by ":", sorted.</summary>
+        protected static string[] Linhas(DataTable t) =>
+            t.Rows.Cast<DataRow>().Select(r => string.Join(":", r.ItemArray.Select(v => Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture)))).OrderBy(x => x).ToArray();
 
         /// <summary>A table named T with the given columns (all text, as the device sends them) and rows.</summary>
         protected static DataTable Tabela(string colunas, params object[][] linhas)
