@@ -5,7 +5,10 @@ namespace BrateVel.Tests
 {
     public class ProdutoTests : TesteServico
     {
-        public ProdutoTests(Servico servico) : base(servico)
+        public ProdutoTests(Servico servico) : base(servico) => Semear(S);
+
+        /// <summary>Product 100 in branch 1 with packagings 7890 (UN) and 7891 (CX12), priced, stocked and taxed.</summary>
+        public static void Semear(Servico S)
         {
             S.Inserir("pcconsum", new { numregiaopadrao = 1, proxnumpesquisa = 1, proxnuminventrot = 1 });
             S.Inserir("pcfilial", new { codigo = "1", numregiaopadrao = 1 });

@@ -100,6 +100,14 @@ namespace BrateVel.Tests
             using (var cmd = Comando(conexao, sql, valores)) return cmd.ExecuteScalar();
         }
 
+        /// <summary>Holds a write lock on the table, so that the service waits for it, until disposed.</summary>
+        public IDisposable Bloquear(string tabela)
+        {
+            var conexao = Abrir();
+            using (var cmd = Comando(conexao, "LOCK TABLES " + tabela + " WRITE", new object[0])) cmd.ExecuteNonQuery();
+            return conexao;
+        }
+
         public HttpStatusCode Get(string caminho)
         {
             try
@@ -120,7 +128,7 @@ namespace BrateVel.Tests
 
         MySqlConnection Abrir()
         {
-            var conexao = new MySqlConnection(string.Format("Server=127.0.0.1;Port={0};Database={1};User ID={2};Password={3};SslMode=None;AllowUserVariables=true", Porta, Banco, Usuario, Senha));
+            var conexao = new MySqlConnection(string.Format("Server=127.0.0.1;Port={0};Database={1};User ID={2};Password={3};SslMode=None;Pooling=false", Porta, Banco, Usuario, Senha));
             conexao.Open();
             return conexao;
         }
