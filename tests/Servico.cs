@@ -23,7 +23,7 @@ namespace BrateVel.Tests
     public sealed class Servico : IDisposable
     {
         public static readonly string Repositorio = AcharRepositorio();
-        static readonly string Porta = Environment.GetEnvironmentVariable("DB_PORT") ?? "3306";
+        public static readonly string Porta = Environment.GetEnvironmentVariable("DB_PORT") ?? "3306";
         static readonly string Usuario = Environment.GetEnvironmentVariable("DB_USER") ?? "brate";
         static readonly string Senha = Environment.GetEnvironmentVariable("DB_PASSWORD") ?? "brate";
 

@@ -62,7 +62,7 @@ namespace BrateVel.Tests
         public void PaginaDeConfiguracaoGravaConexaoUsadaPeloServico()
         {
             // A user of its own, so that the saved connection differs from the one the test host began with.
-            string banco = S.Banco, porta = System.Environment.GetEnvironmentVariable("DB_PORT") ?? "3306", usuario = "pagina", senha = "senha-pagina";
+            string banco = S.Banco, porta = Servico.Porta, usuario = "pagina", senha = "senha-pagina";
             S.Executar("CREATE USER IF NOT EXISTS 'pagina'@'127.0.0.1' IDENTIFIED BY 'senha-pagina'");
             S.Executar("GRANT ALL ON " + banco + ".* TO 'pagina'@'127.0.0.1'");
             S.Inserir("pcclient", new { codcli = 7, cliente = "SETE" });
