@@ -1,5 +1,7 @@
 using System;
 using System.Data;
+using System.Globalization;
+using Oracle.DataAccess.Client;
 
 
 namespace BrateVel
@@ -9,12 +11,14 @@ namespace BrateVel
         public DataTable RecuperaCabBonus(string codfilial, string matricula)
         {
             BancoDados BD = new BancoDados();
-            DataTable Retorno = BD.ExecutaComando(string.Format(@"select numbonus || decode(obs,null, ' ' || (select distinct f.fornecedor from pcfornec f, pcmov m where f.codfornec = m.codfornec and m.numbonus = b.numbonus) ,'-'||obs) numbonus
+            DataTable Retorno = BD.ExecutaComando(@"select numbonus || decode(obs,null, ' ' || (select distinct f.fornecedor from pcfornec f, pcmov m where f.codfornec = m.codfornec and m.numbonus = b.numbonus) ,'-'||obs) numbonus
                                                                 from  pcbonusc b
-                                                               where (b.codfuncrm is null or b.codfuncrm = {0})
+                                                               where (b.codfuncrm is null or b.codfuncrm = :matricula)
                                                                  and b.dtfechamento is null
                                                                  and b.dtcancel is null
-                                                                 and b.codfilial = '{1}'", matricula, codfilial));
+                                                                 and b.codfilial = :codfilial",
+                                                  new OracleParameter("matricula", matricula),
+                                                  new OracleParameter("codfilial", codfilial));
             Retorno.TableName = "PCBONUSC";
             return Retorno;
         }
@@ -33,12 +37,12 @@ namespace BrateVel
                                      max(pcbonusc.obs) obs1,
                                      pcprodut.qtunitcx
                                 from pcbonusc, pcbonusi, pcprodut, pcembalagem
-                               where (pcbonusc.codfuncrm is null or pcbonusc.codfuncrm = '{1}')
+                               where (pcbonusc.codfuncrm is null or pcbonusc.codfuncrm = :matricula)
                                  and pcprodut.codprod = pcbonusi.codprod
                                  and pcbonusc.codfilial = pcembalagem.codfilial
                                  and pcbonusc.dtfechamento is null
                                  and pcbonusc.dtcancel is null
-                                 and pcbonusc.codfilial = '{0}'
+                                 and pcbonusc.codfilial = :codfilial
                                  and pcembalagem.codprod = pcprodut.codprod
                                  and pcbonusc.numbonus = pcbonusi.numbonus
                             group by pcbonusc.numbonus,
@@ -46,7 +50,7 @@ namespace BrateVel
                                      pcprodut.qtunitcx  
                             order by 1,2";
 
-            DataTable Retorno = BD.ExecutaComando(string.Format(Comando, codfilial, matricula));
+            DataTable Retorno = BD.ExecutaComando(Comando, new OracleParameter("matricula", matricula), new OracleParameter("codfilial", codfilial));
             Retorno.TableName = "BONUS";
             return Retorno;
         }
@@ -71,13 +75,13 @@ namespace BrateVel
                                  and pcbonusc.codfilial = pcembalagem.codfilial
                                  and pcbonusc.dtfechamento is null
                                  and pcbonusc.dtcancel is null
-                                 and pcbonusc.numbonus = {0}
+                                 and pcbonusc.numbonus = :numbonus
                                  and pcembalagem.codprod = pcprodut.codprod
                                  and pcbonusc.numbonus = pcbonusi.numbonus
-                                 and (pcembalagem.codauxiliar = {1} or pcembalagem.codprod = {1})";
+                                 and (pcembalagem.codauxiliar = :codigo or pcembalagem.codprod = :codigo)";
 
-            Uteis.Log("ProcessaBonus", string.Format(Comando, numbonus, codigo));
-            DataTable Retorno = BD.ExecutaComando(string.Format(Comando,numbonus,codigo));
+            Uteis.Log("ProcessaBonus", Comando + " - " + numbonus + " - " + codigo);
+            DataTable Retorno = BD.ExecutaComando(Comando, new OracleParameter("numbonus", numbonus), new OracleParameter("codigo", codigo));
             Retorno.TableName = "BONUS";
             return Retorno;
         }
@@ -99,13 +103,13 @@ namespace BrateVel
                                  where pcprodut.codprod = pcbonusi.codprod
                                  and pcbonusc.dtfechamento is null
                                  and pcbonusc.dtcancel is null
-                                 and pcbonusc.numbonus = {0}
+                                 and pcbonusc.numbonus = :numbonus
                                  and pcembalagem.codprod = pcprodut.codprod
                                  and pcbonusc.numbonus = pcbonusi.numbonus
-                                 and pcprodut.descricao like '%{1}%'";
+                                 and pcprodut.descricao like '%' || :descricao || '%'";
 
-            DataTable Retorno = BD.ExecutaComando(string.Format(Comando, numbonus,descricao.ToUpper()));
-                Uteis.Log("TETE", string.Format(Comando, numbonus,descricao.ToUpper()));
+            DataTable Retorno = BD.ExecutaComando(Comando, new OracleParameter("numbonus", numbonus), new OracleParameter("descricao", descricao.ToUpper()));
+                Uteis.Log("TETE", Comando + " - " + numbonus + " - " + descricao.ToUpper());
 
             Retorno.TableName = "BONUS";
             return Retorno;
@@ -116,17 +120,17 @@ namespace BrateVel
             BancoDados BD = new BancoDados();
             string Comando = @"select distinct pcbonusi.codprod, pcprodut.descricao, pcprodut.qtunitcx
                                 from pcbonusc, pcbonusi, pcprodut, pcembalagem
-                               where (pcbonusc.codfuncrm is null or pcbonusc.codfuncrm = {1})
+                               where (pcbonusc.codfuncrm is null or pcbonusc.codfuncrm = :matricula)
                                  and pcprodut.codprod = pcbonusi.codprod
                                  and pcbonusc.dtfechamento is null
                                  and pcbonusc.dtcancel is null
-                                 and pcbonusc.codfilial = '{0}'
+                                 and pcbonusc.codfilial = :codfilial
                                  and pcembalagem.codprod = pcprodut.codprod
                                  and pcbonusc.numbonus = pcbonusi.numbonus
                                  and nvl(pcbonusi.qtnf,0) <> ((nvl(pcbonusi.QTENTCX,0) * NVL(PCPRODUT.QTUNITCX,1)) + nvl(pcbonusi.QTENTUN,0))
-                                 and pcbonusc.numbonus = {2}";
+                                 and pcbonusc.numbonus = :numbonus";
 
-            DataTable Retorno = BD.ExecutaComando(string.Format(Comando, codfilial, matricula, numbonus));
+            DataTable Retorno = BD.ExecutaComando(Comando, new OracleParameter("codfilial", codfilial), new OracleParameter("matricula", matricula), new OracleParameter("numbonus", numbonus));
             Retorno.TableName = "BONUS";
             return Retorno;
         }
@@ -140,53 +144,53 @@ namespace BrateVel
 
             foreach (DataRow dr in dt.Rows)
             {
-                Comando = "update pcbonusc set codfuncrm = {0}, datarm = sysdate where numbonus = {1} and codfilial = '{2}'";
-                BD.ExecutaComando(string.Format(Comando, matricula, dr["numbonus"].ToString(), codfilial));
+                Comando = "update pcbonusc set codfuncrm = :matricula, datarm = sysdate where numbonus = :numbonus and codfilial = :codfilial";
+                BD.ExecutaComando(Comando, new OracleParameter("matricula", matricula), new OracleParameter("numbonus", dr["numbonus"].ToString()), new OracleParameter("codfilial", codfilial));
 
                 if (dr["QTENTCX"].ToString() != "" && dr["QTENTUN"].ToString() != "")
                 {
                     if (dr["SOMARQT"].ToString() == "N")
                     {
                         Comando = @"UPDATE pcbonusi
-                                           SET   qtentcx = {0},
-                                                 qtentun = {1},
-                                                 qtentrada = ({1}) + ({0} * (SELECT QTUNITCX FROM PCPRODUT WHERE CODPROD = {4})),
-                                                 dtvalidade = TO_DATE ('{2}', 'DD/MM/YYYY')
-                                         WHERE   numbonus = {3} AND codprod = {4}";
+                                           SET   qtentcx = :qtentcx,
+                                                 qtentun = :qtentun,
+                                                 qtentrada = (:qtentun) + (:qtentcx * (SELECT QTUNITCX FROM PCPRODUT WHERE CODPROD = :codprod)),
+                                                 dtvalidade = TO_DATE (:dtvalidade, 'DD/MM/YYYY')
+                                         WHERE   numbonus = :numbonus AND codprod = :codprod";
                     }
                     else
                     {
                         Comando = @"UPDATE pcbonusi
-                                           SET   qtentcx = NVL(qtentcx,0) + {0},
-                                                 qtentun = NVL(qtentun,0) + {1},
-                                                 qtentrada = NVL(qtentrada,0) + ({1}) + ({0}  * (SELECT QTUNITCX FROM PCPRODUT WHERE CODPROD = {4})),
-                                                 dtvalidade = TO_DATE ('{2}', 'DD/MM/YYYY')
-                                         WHERE   numbonus = {3} AND codprod = {4}";
+                                           SET   qtentcx = NVL(qtentcx,0) + :qtentcx,
+                                                 qtentun = NVL(qtentun,0) + :qtentun,
+                                                 qtentrada = NVL(qtentrada,0) + (:qtentun) + (:qtentcx  * (SELECT QTUNITCX FROM PCPRODUT WHERE CODPROD = :codprod)),
+                                                 dtvalidade = TO_DATE (:dtvalidade, 'DD/MM/YYYY')
+                                         WHERE   numbonus = :numbonus AND codprod = :codprod";
                     }
                            Uteis.Log("ProcessaBonus", string.Format(Comando, dr["QTENTCX"].ToString().Replace(',', '.'),
                                                                              dr["QTENTUN"].ToString().Replace(',', '.'),
                                                                              dr["dtvalidade"].ToString(),
                                                                              dr["numbonus"].ToString(),
                                                                              dr["codprod"].ToString()));
-                    BD.ExecutaComando(string.Format(Comando, dr["QTENTCX"].ToString().Replace(',', '.'),
-                                                             dr["QTENTUN"].ToString().Replace(',', '.'),
-                                                             dr["dtvalidade"].ToString(),
-                                                             dr["numbonus"].ToString(),
-                                                             dr["codprod"].ToString()));
+                    BD.ExecutaComando(Comando, new OracleParameter("qtentcx", Convert.ToDecimal(dr["QTENTCX"].ToString().Replace(',', '.'), CultureInfo.InvariantCulture)),
+                                               new OracleParameter("qtentun", Convert.ToDecimal(dr["QTENTUN"].ToString().Replace(',', '.'), CultureInfo.InvariantCulture)),
+                                               new OracleParameter("dtvalidade", dr["dtvalidade"].ToString()),
+                                               new OracleParameter("numbonus", dr["numbonus"].ToString()),
+                                               new OracleParameter("codprod", dr["codprod"].ToString()));
                     
                 }
                 else
                 {
                     if (dr["SOMARQT"].ToString() == "N")
-                        Comando = "update pcbonusi set qtentrada = {0}, dtvalidade = to_date('{1}','DD/MM/YYYY') where numbonus = {2} and codprod = {3}";
+                        Comando = "update pcbonusi set qtentrada = :qtentrada, dtvalidade = to_date(:dtvalidade,'DD/MM/YYYY') where numbonus = :numbonus and codprod = :codprod";
                     else
-                        Comando = "update pcbonusi set qtentrada = nvl(qtentrada,0) + {0}, dtvalidade = to_date('{1}','DD/MM/YYYY') where numbonus = {2} and codprod = {3}";
+                        Comando = "update pcbonusi set qtentrada = nvl(qtentrada,0) + :qtentrada, dtvalidade = to_date(:dtvalidade,'DD/MM/YYYY') where numbonus = :numbonus and codprod = :codprod";
 
                     Uteis.Log("ProcessaBonus", string.Format(Comando, dr["qtentrada"].ToString().Replace(',', '.'),dr["dtvalidade"].ToString(),dr["numbonus"].ToString(),dr["codprod"].ToString()));
-                    BD.ExecutaComando(string.Format(Comando, dr["qtentrada"].ToString().Replace(',', '.'),
-                                                             dr["dtvalidade"].ToString(),
-                                                             dr["numbonus"].ToString(),
-                                                             dr["codprod"].ToString()));
+                    BD.ExecutaComando(Comando, new OracleParameter("qtentrada", Convert.ToDecimal(dr["qtentrada"].ToString().Replace(',', '.'), CultureInfo.InvariantCulture)),
+                                               new OracleParameter("dtvalidade", dr["dtvalidade"].ToString()),
+                                               new OracleParameter("numbonus", dr["numbonus"].ToString()),
+                                               new OracleParameter("codprod", dr["codprod"].ToString()));
                 }
                 qt++;
 

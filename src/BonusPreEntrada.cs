@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
+using Oracle.DataAccess.Client;
 
 namespace BrateVel
 {
@@ -8,13 +11,13 @@ namespace BrateVel
         public DataTable RecuperaCabBonus(string codfilial)
         {
             BancoDados BD = new BancoDados();
-            DataTable Retorno = BD.ExecutaComando(string.Format(@"select distinct pcnfentpreent.numbonus, 
+            DataTable Retorno = BD.ExecutaComando(@"select distinct pcnfentpreent.numbonus, 
                                                                              pcnfentpreent.obs obs1
 	                                                           from pcnfentpreent, pcmovpreent
                                                               where pcnfentpreent.numbonus = pcmovpreent.numbonus
                                                                 and pcmovpreent.dtfimconf is null
                                                                 and pcnfentpreent.dtcancel is null
-                                                                and pcnfentpreent.codfilial = '{0}'", codfilial));
+                                                                and pcnfentpreent.codfilial = :codfilial", new OracleParameter("codfilial", codfilial));
             Retorno.TableName = "BONUSPREENTRADA";
             return Retorno;
         }
@@ -80,11 +83,11 @@ namespace BrateVel
                                   and pcmovpreent.numtransvenda is null
                                   and pcnfentpreent.dtcancel is null
                                   and pcmovpreent.dtfimconf is null
-                                  and pcnfentpreent.numbonus = '{0}'
-                                  and (pcprodut.codprod = {1} or pcprodut.codauxiliar = {1} or pcprodut.codauxiliar2 = {1})
+                                  and pcnfentpreent.numbonus = :numbonus
+                                  and (pcprodut.codprod = :codigo or pcprodut.codauxiliar = :codigo or pcprodut.codauxiliar2 = :codigo)
                              order by 1, 2";
 
-            DataTable Retorno = BD.ExecutaComando(string.Format(Comando, numbonus, codigo));
+            DataTable Retorno = BD.ExecutaComando(Comando, new OracleParameter("numbonus", numbonus), new OracleParameter("codigo", codigo));
             Retorno.TableName = "BONUSPREENTRADA";
             return Retorno;
         }
@@ -103,10 +106,10 @@ namespace BrateVel
                                   and pcnfentpreent.dtcancel is null
                                   and pcmovpreent.dtfimconf is null
                                   and nvl(pcmovpreent.qt, 0) <> nvl(pcmovpreent.qtconf, -1)
-                                  and pcnfentpreent.numbonus = '{0}'
+                                  and pcnfentpreent.numbonus = :numbonus
                              order by 1, 2";
 
-            DataTable Retorno = BD.ExecutaComando(string.Format(Comando, numbonus));
+            DataTable Retorno = BD.ExecutaComando(Comando, new OracleParameter("numbonus", numbonus));
             Retorno.TableName = "BONUSPREENTRADA";
             return Retorno;
         }
@@ -115,8 +118,8 @@ namespace BrateVel
         {
             BancoDados BD = new BancoDados();
             string Retorno = "";
-            string comando = string.Format(@"update pcmovpreent set dtfimconf = to_date('{0}', 'dd/mm/yyyy') where numbonus = {1}", dtfimconf, numbonus);
-            BD.ExecutaComando(comando);
+            string comando = @"update pcmovpreent set dtfimconf = to_date(:dtfimconf, 'dd/mm/yyyy') where numbonus = :numbonus";
+            BD.ExecutaComando(comando, new OracleParameter("dtfimconf", dtfimconf), new OracleParameter("numbonus", numbonus));
 
             Retorno = Retorno + " " + numbonus + " processado.";
             return Retorno;
@@ -132,15 +135,19 @@ namespace BrateVel
             foreach (DataRow dr in dt.Rows)
             {
                 if (dr["qtentrada"].ToString() == "-1")
-                    Comando = "update pcmovpreent set qtconf = null, codfuncconf = {1} where numbonus = {2} and codprod = {3}";
+                    Comando = "update pcmovpreent set qtconf = null, codfuncconf = :matricula where numbonus = :numbonus and codprod = :codprod";
                 else
-                    Comando = "update pcmovpreent set qtconf = {0}, codfuncconf = {1}, dtfimconf = {4} where numbonus = {2} and codprod = {3}";
+                    Comando = "update pcmovpreent set qtconf = :qtentrada, codfuncconf = :matricula, dtfimconf = to_date(:dtfimconf, 'dd/mm/yyyy') where numbonus = :numbonus and codprod = :codprod";
 
-                string tmpdt = (string.IsNullOrEmpty(dr["dtfimconf"].ToString())) ? "null" : string.Format("to_date('{0}', 'dd/mm/yyyy')", dr["dtfimconf"].ToString());
-
-                BD.ExecutaComando(string.Format(Comando, dr["qtentrada"].ToString(), matricula, dr["numbonus"].ToString(), dr["codprod"].ToString(), tmpdt));
+                var parametros = new List<OracleParameter> { new OracleParameter("matricula", matricula), new OracleParameter("numbonus", dr["numbonus"].ToString()), new OracleParameter("codprod", dr["codprod"].ToString()) };
+                if (dr["qtentrada"].ToString() != "-1")
+                {
+                    parametros.Add(new OracleParameter("qtentrada", Convert.ToDecimal(dr["qtentrada"].ToString().Replace(',', '.'), CultureInfo.InvariantCulture)));
+                    parametros.Add(new OracleParameter("dtfimconf", dr["dtfimconf"].ToString()));
+                }
+                BD.ExecutaComando(Comando, parametros.ToArray());
                 qt++;
-                Uteis.Log("ProcessaBonusPreEntrada",string.Format(Comando, dr["qtentrada"].ToString(), matricula, dr["numbonus"].ToString(), dr["codprod"].ToString(), tmpdt));
+                Uteis.Log("ProcessaBonusPreEntrada",string.Format(Comando, dr["qtentrada"].ToString(), matricula, dr["numbonus"].ToString(), dr["codprod"].ToString(), dr["dtfimconf"].ToString()));
             }
             Retorno = Retorno + " " + qt.ToString() + " itens processados.";
             return Retorno;

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Data;
+using Oracle.DataAccess.Client;
 
 namespace BrateVel
 {
@@ -14,13 +16,13 @@ namespace BrateVel
                                        i.codauxiliar,
                                        i.qt
                                   from pcpedc c, pcpedi i
-                                 where c.codfuncconf = {0}
+                                 where c.codfuncconf = :matricula
                                    and c.dtfinalcheckout is null
                                    and i.dtcancel is null
                                     and nvl(i.qt,0) > 0
                                    and c.numped = i.numped";
 
-            dt = BD.ExecutaComando(string.Format(Comando, matricula));
+            dt = BD.ExecutaComando(Comando, new OracleParameter("matricula", matricula));
 
             foreach (System.Data.DataRow dr in dt.Rows)
             {
@@ -40,13 +42,13 @@ namespace BrateVel
             string Comando = @" select distinct c.numped, 
                                        decode(c.numcar, 0, '', to_char(c.numcar)) numcar
                                   from pcpedc c, pcpedi i
-                                 where c.codfuncconf = {0}
+                                 where c.codfuncconf = :matricula
                                    and c.dtfinalcheckout is null
                                     and i.dtcancel is null
                                     and nvl(i.qt,0) > 0
                                    and c.numped = i.numped";
 
-            dt = BD.ExecutaComando(string.Format(Comando, matricula));
+            dt = BD.ExecutaComando(Comando, new OracleParameter("matricula", matricula));
 
             dt.TableName = "PEDIDOSCAB";
             return dt;
@@ -58,7 +60,7 @@ namespace BrateVel
             BancoDados BD = new BancoDados();
             string Comando = @" select i.codprod, i.codauxiliar, i.qt, p.descricao produto, e.embalagem
                                   from pcpedc c, pcpedi i, pcprodut p, pcembalagem e
-                                 where c.codfuncconf = {0}
+                                 where c.codfuncconf = :matricula
                                    and c.dtfinalcheckout is null
                                    and c.numped = i.numped
                                    and p.codprod = i.codprod
@@ -66,24 +68,27 @@ namespace BrateVel
                                    and e.codfilial = c.codfilial
                                    and i.dtcancel is null
                                     and nvl(i.qt,0) > 0";
+            List<OracleParameter> parametros = new List<OracleParameter> { new OracleParameter("matricula", matricula) };
 
             if (!string.IsNullOrEmpty(codigo))
             {
-                Comando += " and i.codauxiliar = " + codigo;
+                Comando += " and i.codauxiliar = :codigo";
+                parametros.Add(new OracleParameter("codigo", codigo));
             }
 
             if (!string.IsNullOrEmpty(numped))
             {
-                Comando += " and c.numped = " + numped;
+                Comando += " and c.numped = :numped";
+                parametros.Add(new OracleParameter("numped", numped));
             }
 
-            dt = BD.ExecutaComando(string.Format(Comando, matricula));
+            dt = BD.ExecutaComando(Comando, parametros.ToArray());
 
             if (dt.Rows.Count == 0)
             {
                 Comando = @" select i.codprod, i.codauxiliar, i.qt, p.descricao produto, e.embalagem
                                   from pcpedc c, pcpedi i, pcprodut p, pcembalagem e
-                                 where c.codfuncconf = {0}
+                                 where c.codfuncconf = :matricula
                                    and c.dtfinalcheckout is null
                                    and c.numped = i.numped
                                    and p.codprod = i.codprod
@@ -91,16 +96,19 @@ namespace BrateVel
                                    and e.codfilial = c.codfilial
                                    and i.dtcancel is null
                                     and nvl(i.qt,0) > 0";
+                parametros = new List<OracleParameter> { new OracleParameter("matricula", matricula) };
                 if (!string.IsNullOrEmpty(codigo))
                 {
-                    Comando += " and i.codprod = " + codigo;
+                    Comando += " and i.codprod = :codigo";
+                    parametros.Add(new OracleParameter("codigo", codigo));
                 }
 
                 if (!string.IsNullOrEmpty(numped))
                 {
-                    Comando += " and c.numped = " + numped;
+                    Comando += " and c.numped = :numped";
+                    parametros.Add(new OracleParameter("numped", numped));
                 }
-                dt = BD.ExecutaComando(string.Format(Comando, matricula));
+                dt = BD.ExecutaComando(Comando, parametros.ToArray());
             }
 
             dt.TableName = "PEDIDOSPRODPED";
@@ -113,7 +121,7 @@ namespace BrateVel
             BancoDados BD = new BancoDados();
             string Comando = @" select i.codprod, i.codauxiliar, i.qt, p.descricao produto, e.embalagem
                                   from pcpedc c, pcpedi i, pcprodut p, pcembalagem e
-                                 where c.codfuncconf = {0}
+                                 where c.codfuncconf = :matricula
                                    and c.dtfinalcheckout is null
                                    and c.numped = i.numped
                                    and p.codprod = i.codprod
@@ -121,24 +129,27 @@ namespace BrateVel
                                    and e.codfilial = c.codfilial
                                    and i.dtcancel is null
                                     and nvl(i.qt,0) > 0";
+            List<OracleParameter> parametros = new List<OracleParameter> { new OracleParameter("matricula", matricula) };
 
             if (!string.IsNullOrEmpty(codigo))
             {
-                Comando += " and i.codauxiliar = " + codigo;
+                Comando += " and i.codauxiliar = :codigo";
+                parametros.Add(new OracleParameter("codigo", codigo));
             }
 
             if (!string.IsNullOrEmpty(numcar))
             {
-                Comando += " and c.numcar = " + numcar;
+                Comando += " and c.numcar = :numcar";
+                parametros.Add(new OracleParameter("numcar", numcar));
             }
 
-            dt = BD.ExecutaComando(string.Format(Comando, matricula));
+            dt = BD.ExecutaComando(Comando, parametros.ToArray());
 
             if (dt.Rows.Count == 0)
             {
                 Comando = @" select i.codprod, i.codauxiliar, i.qt, p.descricao produto, e.embalagem
                                   from pcpedc c, pcpedi i, pcprodut p, pcembalagem e
-                                 where c.codfuncconf = {0}
+                                 where c.codfuncconf = :matricula
                                    and c.dtfinalcheckout is null
                                    and c.numped = i.numped
                                    and p.codprod = i.codprod
@@ -146,16 +157,19 @@ namespace BrateVel
                                    and e.codfilial = c.codfilial
                                    and i.dtcancel is null
                                     and nvl(i.qt,0) > 0";
+                parametros = new List<OracleParameter> { new OracleParameter("matricula", matricula) };
                 if (!string.IsNullOrEmpty(codigo))
                 {
-                    Comando += " and i.codprod = " + codigo;
+                    Comando += " and i.codprod = :codigo";
+                    parametros.Add(new OracleParameter("codigo", codigo));
                 }
 
                 if (!string.IsNullOrEmpty(numcar))
                 {
-                    Comando += " and c.numcar = " + numcar;
+                    Comando += " and c.numcar = :numcar";
+                    parametros.Add(new OracleParameter("numcar", numcar));
                 }
-                dt = BD.ExecutaComando(string.Format(Comando, matricula));
+                dt = BD.ExecutaComando(Comando, parametros.ToArray());
             }
 
             dt.TableName = "PEDIDOSPRODCAR";

@@ -8,9 +8,9 @@ using Oracle.DataAccess.Client;
 namespace BrateVel
 {
     /// <summary>
-    /// Reads and writes picking and checking data for one employee at one branch. All SQL is built
-    /// as text, so every value placed in it goes through NumeroSql or TextoSql first, or comes from
-    /// a column the database returned.
+    /// Reads and writes picking and checking data for one employee at one branch. Every value
+    /// placed in SQL text goes through NumeroSql or TextoSql first, or comes from a column the
+    /// database returned; the picked quantities are bound as parameters.
     /// </summary>
     public class SeparacaoConf
     {
@@ -62,9 +62,8 @@ namespace BrateVel
             System.Data.DataTable dt1 = bd.ExecutaComando(string.Format(commandexecute1, codfilial));
             if (dt1.Rows.Count > 0)
             {
-                // Upper-cased here so that any casing of "Pedido" selects the order query.
-                // ProcessaSeparacao compares without upper-casing, so the two methods can take
-                // different paths for the same parameter value.
+                // Upper-cased here so that any casing of "Pedido" selects the order query, as in
+                // ProcessaSeparacao.
                 TipoSeparacao = dt1.Rows[0]["VALOR"].ToString().ToUpper();
             }
 
@@ -296,18 +295,17 @@ namespace BrateVel
                     TipoSeparacao = dt1.Rows[0]["VALOR"].ToString();
                 }
 
-                // The comparison is exact and case-sensitive. Only the value "Pedido" takes the
-                // order path; "PEDIDO", a missing parameter or any other text falls into the load
-                // path.
-                if (TipoSeparacao == "Pedido")
+                // Any casing of "Pedido" takes the order path, as in RecuperaSeparacaoConf; a
+                // missing parameter or any other text falls into the load path.
+                if (TipoSeparacao.ToUpper() == "PEDIDO")
                 {
                     Uteis.Log("ProcessaSeparacao", "Processando separações...");
                     Uteis.Log("ProcessaSeparacao", "Qtde registros a processar = " + dt.Rows.Count.ToString());
                     string sCommandExecute = "";
-                    // Flags for the whole call, not per order. bRealizaCorte becomes true as soon
-                    // as any item is partly picked by a user allowed to cut. bInserirNotaCanc
-                    // stays true only if every processed item was picked as zero by an allowed
-                    // user.
+                    // Flags per order, set again for each one below. bRealizaCorte becomes true as
+                    // soon as any item is partly picked by a user allowed to cut. bInserirNotaCanc
+                    // stays true only if the user is allowed to cut and every processed item was
+                    // picked as zero.
                     bool bPossuiPermissaoCorte = false;
                     bool bRealizaCorte = false;
                     bool bInserirNotaCanc= true;
@@ -374,10 +372,12 @@ namespace BrateVel
 
                     foreach (var key in listPedidos.Keys)
                     {
-                        // Dictionary keys are unique, so this check is always true here. pvnumped
-                        // ends holding the last order processed.
+                        // Dictionary keys are unique, so this check is always true here. Each order
+                        // is cut or cancelled on its own, before the next one.
                         if (pvnumped == "" || pvnumped != key)
                         {
+                            bRealizaCorte = false;
+                            bInserirNotaCanc = bPossuiPermissaoCorte;
                             // Called to throw early on a non-numeric order number; its return
                             // value is not used.
                             NumeroSql(key);
@@ -463,29 +463,28 @@ namespace BrateVel
 
                                             Uteis.Log("ProcessaSeparacao", "Processando itens...");
 
-                                            sCommandExecute = @"update pcpedi set codfuncsep = {0},
-                                                              codfuncconf = {0},
-                                                              dtinicialsep = {1},  
-                                                              dtfinalsep = {1},
-                                                              qtseparada = {2}, 
+                                            sCommandExecute = @"update pcpedi set codfuncsep = :matricula,
+                                                              codfuncconf = :matricula,
+                                                              dtinicialsep = NVL(TO_DATE(:dtfinalsep,'DD/MM/YYYY HH24:MI:SS'), sysdate),  
+                                                              dtfinalsep = NVL(TO_DATE(:dtfinalsep,'DD/MM/YYYY HH24:MI:SS'), sysdate),
+                                                              qtseparada = :qtseparada, 
                                                               dataconf = sysdate,
-                                                              qtapanha = {2} 
-                                                        where numped = {3}
-                                                          and codprod = {4}
-                                                          and codauxiliar = {5}";
-                                            // {1} keeps the client's dtfinalsep when sent, which
-                                            // must match DD/MM/YYYY HH24:MI:SS. Otherwise the
-                                            // database time is used. The same value becomes both
-                                            // the start and the end of item picking.
-                                            sCommandExecute = string.Format(sCommandExecute
-                                                                                        , matricula
-                                                                                        , string.IsNullOrEmpty(drItemPedido["dtfinalsep"].ToString()) ? "sysdate" : "TO_DATE('" + TextoSql(drItemPedido["dtfinalsep"].ToString()) + "','DD/MM/YYYY HH24:MI:SS')"
-                                                                                        , qtseparadaitem
-                                                                                        , itensEmbalagem["numped"].ToString()
-                                                                                        , itensEmbalagem["codprod"].ToString()
-                                                                                        , itensEmbalagem["codauxiliar"].ToString());
+                                                              qtapanha = :qtseparada 
+                                                        where numped = :numped
+                                                          and codprod = :codprod
+                                                          and codauxiliar = :codauxiliar";
+                                            // Keeps the client's dtfinalsep when sent, which must
+                                            // match DD/MM/YYYY HH24:MI:SS. Otherwise the database
+                                            // time is used. The same value becomes both the start
+                                            // and the end of item picking.
                                             Uteis.Log("ProcessaSeparacao", sCommandExecute);
-                                            bd.ExecutaComandoNonQuery(sCommandExecute);
+                                            bd.ExecutaComando(sCommandExecute
+                                                              , new OracleParameter("matricula", matricula)
+                                                              , new OracleParameter("dtfinalsep", drItemPedido["dtfinalsep"].ToString())
+                                                              , new OracleParameter("qtseparada", qtseparadaitem)
+                                                              , new OracleParameter("numped", itensEmbalagem["numped"].ToString())
+                                                              , new OracleParameter("codprod", itensEmbalagem["codprod"].ToString())
+                                                              , new OracleParameter("codauxiliar", itensEmbalagem["codauxiliar"].ToString()));
                                             // Carries the remainder to the next, smaller package.
                                             qtseparada = Convert.ToString(System.Convert.ToDouble(qtseparada) - qtseparadaitem);
                                         }
@@ -564,27 +563,28 @@ namespace BrateVel
                             bd.ExecutaComandoNonQuery(string.Format(sCommandExecute, dtResultSep.Rows[0]["dtfinalsep"].ToString(), key));
 
                             Uteis.Log("ProcessaSeparacao", sCommandExecute);
+
+                            // Chamada do Procedimento de corte
+                            if (bRealizaCorte)
+                            {
+                                RealizarCortePedido(pvnumped, bd);
+                            }
+                            else
+                            {
+                                if (bInserirNotaCanc)
+                                {
+                                    InserePCNFCAN_PCNFCANITEM(pvnumped, bd, matricula);
+                                }
+                            }
+                            // Records the original quantity for items the cut did not touch. The cut sets
+                            // QTORIG itself, and the IS NULL condition keeps that value.
+                            sCommandExecute = string.Format(@"UPDATE PCPEDI SET QTORIG = QT
+                                                                WHERE NUMPED = {0}
+                                                                  AND QTORIG IS NULL", pvnumped);
+                            Uteis.Log("ProcessaSeparacao", sCommandExecute);
+                            bd.ExecutaComandoNonQuery(sCommandExecute);
                         }
                     }
-                    // Chamada do Procedimento de corte
-                    if (bRealizaCorte)
-                    {
-                        RealizarCortePedido(pvnumped, bd);
-                    }
-                    else
-                    {
-                        if (bInserirNotaCanc)
-                        {
-                            InserePCNFCAN_PCNFCANITEM(pvnumped, bd, matricula);
-                        }
-                    }
-                    // Records the original quantity for items the cut did not touch. The cut sets
-                    // QTORIG itself, and the IS NULL condition keeps that value.
-                    sCommandExecute = string.Format(@"UPDATE PCPEDI SET QTORIG = QT
-                                                        WHERE NUMPED = {0}
-                                                          AND QTORIG IS NULL", pvnumped);
-                    Uteis.Log("ProcessaSeparacao", sCommandExecute);
-                    bd.ExecutaComandoNonQuery(sCommandExecute);
                     Uteis.Log("ProcessaSeparacao", "Fim do processamento #######");
                     // The transaction is finalised again after the if/else, so this path ends the
                     // transaction twice.
@@ -654,7 +654,7 @@ namespace BrateVel
                                                              NVL(PCPEDC.CONDVENDA,0) CONDVENDA,
                                                              PCPEDC.TOTPESO,
                                                              NVL(PCPEDC.TOTVOLUME,0) TOTVOLUME,
-                                                             TO_CHAR(systimestamp, 'hh24:mm:ss') HORACANC,
+                                                             TO_CHAR(systimestamp, 'hh24:mi:ss') HORACANC,
                                                              NVL(PCPEDC.NUMPEDCLI ,0) NUMPEDCLI
                                                           FROM
                                                              PCPEDC 
@@ -670,7 +670,7 @@ namespace BrateVel
                                                 DESCRICAO, CODUSUR, NUMORCA, NUMORCAFILIAL, NUMPEDRCA, CODPLPAG, CODCOB, CODFILIAL, ORIGEMPED, 
                                                 CONDVENDA, TOTPESO, TOTVOLUME, HORACANC, NUMPEDCLI) VALUES (
                                      to_date('{0}', 'DD/MM/YYYY HH24:MI:SS'), {1}, sysdate , {3}, {4}, '{5}', {6}, {7}, '{8}', '{9}', {10}, {11}, {12}, {13},  
-                                    {14}, '{15}', {16}, '{17}', {18}, {19}, {20}, TO_DATE('{21}', 'HH24:MM:SS'), {22}) ", dtPCNFCANCAB.Rows[0]["DATA"].ToString(),
+                                    {14}, '{15}', {16}, '{17}', {18}, {19}, {20}, TO_DATE('{21}', 'HH24:MI:SS'), {22}) ", dtPCNFCANCAB.Rows[0]["DATA"].ToString(),
                                                                                                                                  matricula,
                                                                                                                                  dtPCNFCANCAB.Rows[0]["DT"].ToString(),
                                                                                                                                  dtPCNFCANCAB.Rows[0]["VLTOTAL"].ToString().Replace(",", "."),
@@ -709,7 +709,7 @@ namespace BrateVel
                                         PCPEDI.NUMPED,
                                         PCPEDI.NUMCAR,
                                         PCPEDI.PBASERCA,
-                                        to_char(systimestamp, 'hh24:mm:ss') HORACANC,
+                                        to_char(systimestamp, 'hh24:mi:ss') HORACANC,
                                         PCPEDI.CODAUXILIAR 
                                      FROM
                                         PCPEDI 
@@ -723,7 +723,7 @@ namespace BrateVel
                     sCommandExecute = string.Format(@" 
                                        INSERT INTO PCNFCANITEM (DATAEMISSAO, CODFUNCCANC, DATACANC, CODPROD, QT, PVENDA, PTABELA, NUMSEQ, CODCLI, MOTIVO, NUMPED, 
                                        NUMCAR, DESCRICAO, PBASERCA, HORACANC, CODAUXILIAR)
-                                            VALUES ( to_date('{0}', 'DD/MM/YYYY HH24:MI:SS'), {1}, SYSDATE, {2}, {3}, {4}, {5}, {6}, {7}, '{8}', {9}, {10}, '{11}', {12}, TO_DATE('{13}', 'HH24:MM:SS'), {14})",
+                                            VALUES ( to_date('{0}', 'DD/MM/YYYY HH24:MI:SS'), {1}, SYSDATE, {2}, {3}, {4}, {5}, {6}, {7}, '{8}', {9}, {10}, '{11}', {12}, TO_DATE('{13}', 'HH24:MI:SS'), {14})",
                                                     drPCNFCANITEM["DATA"].ToString(),
                                                     matricula,
                                                     drPCNFCANITEM["CODPROD"].ToString(),

@@ -47,6 +47,10 @@ namespace BrateVel.Tests
             Assert.Equal(new[] { "100:7891" }, Pares(Recupera("Bonus", codigo: "7891", codigo2: "1").Tabela, "CODPROD", "CODAUXILIAR"));
             Assert.Equal(new[] { "100:7890", "100:7891" }, Pares(Recupera("Bonus", codigo: "100", codigo2: "1").Tabela, "CODPROD", "CODAUXILIAR"));
             Assert.Equal(new[] { "100:7890", "100:7891" }, Pares(Recupera("Bonus_Descricao", codigo: "arr", codigo2: "1").Tabela, "CODPROD", "CODAUXILIAR"));
+            S.Inserir("pcprodut", new { codprod = 300, descricao = "COPO D'AGUA" });
+            S.Inserir("pcembalagem", new { codauxiliar = 7300, codprod = 300, codfilial = "1", embalagem = "UN", qtunit = 1 });
+            S.Inserir("pcbonusi", new { numbonus = 1, codprod = 300, qtnf = 0 });
+            Assert.Equal(new[] { "300:7300" }, Pares(Recupera("Bonus_Descricao", codigo: "d'agua", codigo2: "1").Tabela, "CODPROD", "CODAUXILIAR"));
             Assert.Equal(new[] { "100" }, Coluna(Recupera("Bonus", codigo: "Divergencia", codigo2: "1").Tabela, "CODPROD"));
         }
 

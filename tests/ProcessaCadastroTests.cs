@@ -44,9 +44,9 @@ namespace BrateVel.Tests
             S.Inserir("pcmovpreent", new { numbonus = 1, codprod = 200, qt = 5, qtconf = 2 });
             S.Inserir("pcmovpreent", new { numbonus = 2, codprod = 100, qt = 1 });
 
-            var r = Processa("BonusPreEntrada", Tabela("qtentrada,numbonus,codprod,dtfimconf", new object[] { 7, 1, 100, "" }, new object[] { -1, 1, 200, "" }));
+            var r = Processa("BonusPreEntrada", Tabela("qtentrada,numbonus,codprod,dtfimconf", new object[] { "7,5", 1, 100, "" }, new object[] { -1, 1, 200, "" }));
             Assert.Equal(" 2 itens processados.", r.Retorno);
-            Assert.Equal(new[] { "100:7:10", "200::10" }, Linhas(S.Consulta("select codprod, qtconf, codfuncconf from pcmovpreent where numbonus = 1")));
+            Assert.Equal(new[] { "100:7.5:10", "200::10" }, Linhas(S.Consulta("select codprod, qtconf, codfuncconf from pcmovpreent where numbonus = 1")));
 
             Assert.Equal(" 1 processado.", Processa("BonusPreEntrada", null, codigo: "FechaBonus", codigo2: "1", codigo3: "20/12/2026").Retorno);
             Assert.Equal(new[] { "1:2026-12-20", "2:" }, Linhas(S.Consulta("select numbonus, max(date_format(dtfimconf, '%Y-%m-%d')) d from pcmovpreent group by numbonus")));

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Web.Services.Protocols;
 using Xunit;
 
@@ -79,6 +80,44 @@ namespace BrateVel.Tests
 
             Assert.Contains("Falha ao realizar o Processamento da Separação!", erro.Message);
             Assert.Equal(new[] { "703:0::", "704:0::" }, Linhas(S.Consulta("select i.numped, i.qtseparada, c.codfuncsep, c.dtfinalcheckout from pcpedi i, pcpedc c where i.numped = c.numped")));
+        }
+
+        [Fact]
+        public void ParametroEmMaiusculasEQuantidadeFracionadaSeparamPorPedido()
+        {
+            S.Inserir("pcparametrorf", new { nome = "TIPOSEPARACAOCONFERENCIA", valor = "PEDIDO", codfilial = "1" });
+            Pedido(705, new object[] { 7890, 1, 2, 1 });
+
+            Assert.Equal("OK", Processa("Separacao", Tabela(Colunas, new object[] { 705, 0, 100, 2, "1,5", "1,5", "" })).Retorno);
+
+            Assert.Equal("1.5:1.5:10", Linhas(S.Consulta("select qtseparada, qtapanha, codfuncsep from pcpedi"))[0]);
+        }
+
+        [Fact]
+        public void CadaPedidoECortadoOuCanceladoPorSi()
+        {
+            PermissaoDeCorte();
+            Pedido(706, new object[] { 7890, 1, 10, 1 });
+            Pedido(707, new object[] { 7890, 1, 8, 1 });
+            Pedido(708, new object[] { 7890, 1, 5, 1 });
+
+            Assert.Equal("OK", Processa("Separacao", Tabela(Colunas, new object[] { 706, 0, 100, 10, 6, 6, "" }, new object[] { 707, 0, 100, 8, 3, 3, "" }, new object[] { 708, 0, 100, 5, 0, 0, "" })).Retorno);
+
+            Assert.Equal(new[] { "706:4", "707:5" }, Linhas(S.Consulta("select numped, qtcortada from pccortei")));
+            Assert.Equal(new[] { "706:6:10", "707:3:8", "708:5:5" }, Linhas(S.Consulta("select numped, qt, qtorig from pcpedi")));
+            Assert.Equal("708", Linhas(S.Consulta("select numped from pcnfcan")).Single());
+        }
+
+        [Fact]
+        public void SemPermissaoNadaECanceladoENadaFalha()
+        {
+            S.Inserir("pcparametrorf", new { nome = "TIPOSEPARACAOCONFERENCIA", valor = "Pedido", codfilial = "1" });
+            Pedido(709, new object[] { 7890, 1, 5, 1 });
+
+            Assert.Equal("OK", Processa("Separacao", Tabela(Colunas, new object[] { 709, 0, 100, 5, "", "", "" })).Retorno);
+            Assert.Equal("OK", Processa("Separacao", Tabela(Colunas)).Retorno);
+
+            Assert.Empty(S.Consulta("select * from pcnfcan").Rows);
         }
 
         [Fact]
