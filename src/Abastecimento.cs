@@ -10,6 +10,12 @@ namespace BrateVel
     public class Abastecimento
     {
         /// <summary>
+        /// Held while ProcessaAbastecimentoProduto takes MAX+1 codes and inserts their requests, so
+        /// that two calls at once never take the same code.
+        /// </summary>
+        private static readonly object TravaCodigo = new object();
+
+        /// <summary>
         /// Lists the open restock requests (type 'R' with no close date) assigned to this employee
         /// in this branch, one row per item. abastecido is 'S' once a quantity other than zero has
         /// been registered. codmotivo is sent empty so that the client can fill it in.
@@ -76,15 +82,20 @@ namespace BrateVel
                             {
 
                                 Double qtd = 0;
+                                Double anterior = 0;
                                 try
                                 {
                                     // Reads front-of-store stock before it is increased below, so
-                                    // the item row keeps the quantity as it was before restocking.
-                                    // If the read fails, qtd stays 0 and processing of that row
-                                    // goes on.
+                                    // the item row keeps the quantity as it was before restocking,
+                                    // and the quantity this item already registered when the
+                                    // request is sent again. If a read fails, the value stays 0
+                                    // and processing of that row goes on.
                                     qtd = Convert.ToDouble(bd.ExecutaComando("select nvl(qtfrenteloja,0) qtfrenteloja from pcest where codprod = :codprod and codfilial = :codfilial",
                                                                              new OracleParameter("codprod", dr["CODPROD"].ToString()),
                                                                              new OracleParameter("codfilial", codfilial)).Rows[0]["qtfrenteloja"].ToString());
+                                    anterior = Convert.ToDouble(bd.ExecutaComando("select nvl(qtregistrada,0) qtregistrada from pcmovlojaitem where codmovloja = :codmovloja and codprod = :codprod",
+                                                                                  new OracleParameter("codmovloja", cod),
+                                                                                  new OracleParameter("codprod", dr["CODPROD"].ToString())).Rows[0]["qtregistrada"].ToString());
                                 }
                                 catch (Exception)
                                 {
@@ -112,11 +123,11 @@ namespace BrateVel
                                     }
                                 }
 
-                                // QTFRENTELOJAATUAL is set to the registered quantity, not to the
-                                // old stock plus that quantity.
+                                // QTFRENTELOJAATUAL is the stock as the update of PCEST below leaves
+                                // it: the old stock plus what this call adds.
                                 string sql = @"update pcmovlojaitem
                                                   set QTFRENTELOJAANT = :qtd,
-                                                      QTFRENTELOJAATUAL = :qtregistrada,
+                                                      QTFRENTELOJAATUAL = :qtd + :qtregistrada - :anterior,
                                                       QTREGISTRADA = :qtregistrada,
                                                       CODFUNCAD = :matricula,
                                                       DTCADASTRO = sysdate,
@@ -129,6 +140,7 @@ namespace BrateVel
                                     bd.ExecutaComando(sql,
                                                       new OracleParameter("qtd", qtd),
                                                       new OracleParameter("qtregistrada", dr["QTREGISTRADA"]),
+                                                      new OracleParameter("anterior", anterior),
                                                       new OracleParameter("matricula", matricula),
                                                       new OracleParameter("motivo", motivo),
                                                       new OracleParameter("codmovloja", cod),
@@ -139,13 +151,14 @@ namespace BrateVel
                                     retorno += "ERRO#" + cod + "#comando#";
                                 }
 
-                                // This adds to the current stock, so sending the same confirmed
-                                // row again adds its quantity a second time.
-                                sql = "update pcest set qtfrenteloja = qtfrenteloja + :qtregistrada where codprod = :codprod and codfilial = :codfilial";
+                                // Adds only what was not registered before, so sending the same
+                                // confirmed row again does not add its quantity a second time.
+                                sql = "update pcest set qtfrenteloja = qtfrenteloja + :qtregistrada - :anterior where codprod = :codprod and codfilial = :codfilial";
                                 try
                                 {
                                     bd.ExecutaComando(sql,
                                                       new OracleParameter("qtregistrada", dr["QTREGISTRADA"]),
+                                                      new OracleParameter("anterior", anterior),
                                                       new OracleParameter("codprod", dr["CODPROD"]),
                                                       new OracleParameter("codfilial", codfilial));
                                 }
@@ -205,6 +218,7 @@ namespace BrateVel
 
             dt.Columns.Add("CODIMP", typeof(int));
 
+            System.Threading.Monitor.Enter(TravaCodigo);
             try
             {
                 foreach (DataRow dr in dt.Rows)
@@ -239,9 +253,9 @@ namespace BrateVel
                 {
                     if (i == 0)
                     {
-                        // The next code is MAX+1 read at this moment, and it is never reserved in
-                        // the database. Every change of location reads it again; this works here
-                        // because the previous request has already been inserted by then.
+                        // The next code is MAX+1 read at this moment, under TravaCodigo, so no other
+                        // call reads it before this request is inserted. Every change of location
+                        // reads it again; this works because the previous request is inserted by then.
                         codmovloja = Convert.ToInt32(bd.ExecutaComando(String.Format("SELECT NVL(MAX (codmovloja),0) + 1 codmovloja from pcmovloja")).Rows[0]["codmovloja"].ToString());
                         Uteis.Log("ProcessaAbastecimentoProduto", codmovloja.ToString());
                     }
@@ -321,6 +335,10 @@ namespace BrateVel
                 // Rows inserted before a failure stay in the database, because each command runs
                 // on its own, without a transaction.
                 throw;
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(TravaCodigo);
             }
 
             return retorno;

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using Oracle.DataAccess.Client;
 using System.Diagnostics.CodeAnalysis;
 using System.Web.Services;
 
@@ -22,27 +23,24 @@ namespace BrateVel
                 {
                     Uteis.Log("ProcessaInformacao", "Inserindo nova embalagem, Cod. Auxiliar = " + row["CODAUXILIAR"].ToString());
                     //inserir na tabela PCEMBALAGEM
-                    comando = @"insert into PCEMBALAGEM (CODAUXILIAR,CODPROD,EMBALAGEM,QTUNIT,CODFILIAL,QTMINGONDOLA,QTMAXGONDOLA) values ({0},{1},'{2}',{3},'{4}',{5},{6})";
-                    comando = string.Format(comando, row["CODAUXILIAR"].ToString(), row["CODPROD"].ToString(), row["EMBALAGEM"].ToString(), row["QTUNIT"].ToString(), codfilial, row["QTMINGONDOLA"].ToString(), row["QTMAXGONDOLA"].ToString());
+                    comando = @"insert into PCEMBALAGEM (CODAUXILIAR,CODPROD,EMBALAGEM,QTUNIT,CODFILIAL,QTMINGONDOLA,QTMAXGONDOLA) values (:codauxiliar,:codprod,:embalagem,:qtunit,:codfilial,:qtmingondola,:qtmaxgondola)";
                     Uteis.Log("ProcessaEmbalagem", comando);
-                    conn.ExecutaComando(comando);
+                    conn.ExecutaComando(comando, Parametros(codfilial, row));
                 }
                 else
                 {
                     Uteis.Log("ProcessaInformacao", "Atualizarndo embalagem, Cod. Auxiliar = " + row["CODAUXILIAR"].ToString());
                     comando = @"Update PCEMBALAGEM set " +
-                                   " CODPROD = {1}, " +
-                                   " EMBALAGEM = '{2}', " +
-                                   " QTUNIT = '{3}', " +
-                                   "CODFILIAL = '{4}', " +
-                                   "QTMINGONDOLA = '{5}', " +
-                                   " QTMAXGONDOLA = '{6}' " +
-                             " WHERE CODAUXILIAR = {0} " +
-                                " AND CODPROD = {1} " +
-                                " AND CODFILIAL = '" + codfilial + "'";
-                    comando = string.Format(comando, row["CODAUXILIAR"].ToString(), row["CODPROD"].ToString(), row["EMBALAGEM"].ToString(), row["QTUNIT"].ToString(), codfilial, row["QTMINGONDOLA"].ToString(), row["QTMAXGONDOLA"].ToString());
+                                   " CODPROD = :codprod, " +
+                                   " EMBALAGEM = :embalagem, " +
+                                   " QTUNIT = :qtunit, " +
+                                   "CODFILIAL = :codfilial, " +
+                                   "QTMINGONDOLA = :qtmingondola, " +
+                                   " QTMAXGONDOLA = :qtmaxgondola " +
+                             " WHERE CODAUXILIAR = :codauxiliar " +
+                                " AND CODFILIAL = :codfilial";
                     Uteis.Log("ProcessaEmbalagem", comando);
-                    conn.ExecutaComando(comando);
+                    conn.ExecutaComando(comando, Parametros(codfilial, row));
 
                 }
 
@@ -62,9 +60,18 @@ namespace BrateVel
 
             BancoDados conn = new BancoDados();
 
-            string comando1 = @"select count(1) cont from pcembalagem where codfilial = '{0}' and codauxiliar = {1}";
+            string comando1 = @"select count(1) cont from pcembalagem where codfilial = :codfilial and codauxiliar = :codauxiliar";
 
-            return Convert.ToInt32(conn.ExecutaComando(string.Format(comando1, codfilial, codauxiliar)).Rows[0]["cont"].ToString());
+            return Convert.ToInt32(conn.ExecutaComando(comando1, new OracleParameter("codfilial", codfilial), new OracleParameter("codauxiliar", codauxiliar)).Rows[0]["cont"].ToString());
+        }
+
+        /// <summary>The packaging's values, as the insert and the update above take them.</summary>
+        private static OracleParameter[] Parametros(string codfilial, DataRow row)
+        {
+            return new[] { new OracleParameter("codauxiliar", row["CODAUXILIAR"].ToString()), new OracleParameter("codprod", row["CODPROD"].ToString()),
+                           new OracleParameter("embalagem", row["EMBALAGEM"].ToString()), new OracleParameter("qtunit", row["QTUNIT"].ToString()),
+                           new OracleParameter("codfilial", codfilial), new OracleParameter("qtmingondola", row["QTMINGONDOLA"].ToString()),
+                           new OracleParameter("qtmaxgondola", row["QTMAXGONDOLA"].ToString()) };
         }
 	}
 }

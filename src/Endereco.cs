@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using Oracle.DataAccess.Client;
 using System.Diagnostics.CodeAnalysis;
 using System.Web.Services;
 
@@ -21,21 +22,19 @@ namespace BrateVel
                                       '' nome
                                  from pcendereco e
                                 where e.situacao <> 'I' 
-                                  and e.codfilial = '{0}' ";
-            comando = string.Format(comando, codfilial);
+                                  and e.codfilial = :codfilial ";
 
             BancoDados conn = new BancoDados();
-            DataTable dt = conn.ExecutaComando(comando);
+            DataTable dt = conn.ExecutaComando(comando, new OracleParameter("codfilial", codfilial));
             dt.TableName = "ENDERECO";
 
             return dt;
         }
         public string ProcessaEndereco(string codprod, string codlocal) {
 
-            string comando = "select count(1) cont from pcendereco where codprod = {0} and codendereco = {1}";
-            comando = string.Format(comando, codprod, codlocal);
+            string comando = "select count(1) cont from pcendereco where codprod = :codprod and codendereco = :codlocal";
             BancoDados conn = new BancoDados();
-            DataTable dt = conn.ExecutaComando(comando);
+            DataTable dt = conn.ExecutaComando(comando, new OracleParameter("codprod", codprod), new OracleParameter("codlocal", codlocal));
             
             if (Convert.ToInt32(dt.Rows[0]["cont"].ToString()) == 0) {
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using Oracle.DataAccess.Client;
 using System.Diagnostics.CodeAnalysis;
 
 namespace BrateVel
@@ -18,20 +19,20 @@ namespace BrateVel
 
             {
 
-                DataTable result = conn.ExecutaComando(string.Format("select count(1) cont from PCIMPRETIQCOLETOR where codauxiliar = {0} and codfunc = {1}", row["CODAUXILIAR"].ToString(), matricula));
+                DataTable result = conn.ExecutaComando("select count(1) cont from PCIMPRETIQCOLETOR where codauxiliar = :codauxiliar and codfunc = :matricula", new OracleParameter("codauxiliar", row["CODAUXILIAR"].ToString()), new OracleParameter("matricula", matricula));
 
                 if (Convert.ToInt32(result.Rows[0]["cont"]) == 0)
 
                 {
-                    comando = @"insert into PCIMPRETIQCOLETOR (codauxiliar,codfunc,qtemissaoetiq) values ({0}, {1}, 1)";
+                    comando = @"insert into PCIMPRETIQCOLETOR (codauxiliar,codfunc,qtemissaoetiq) values (:codauxiliar, :matricula, 1)";
                 }
                 else
 
                 {
-                    comando = @"update PCIMPRETIQCOLETOR set qtemissaoetiq = nvl(qtemissaoetiq,0) + 1 where codauxiliar = {0} and codfunc = {1}";
+                    comando = @"update PCIMPRETIQCOLETOR set qtemissaoetiq = nvl(qtemissaoetiq,0) + 1 where codauxiliar = :codauxiliar and codfunc = :matricula";
                 }
-                Uteis.Log("ProcessaEtiqueta", string.Format(comando, row["CODAUXILIAR"].ToString(), matricula));
-                conn.ExecutaComando(string.Format(comando, row["CODAUXILIAR"].ToString(), matricula));
+                Uteis.Log("ProcessaEtiqueta", comando + " - " + row["CODAUXILIAR"].ToString() + " - " + matricula);
+                conn.ExecutaComando(comando, new OracleParameter("codauxiliar", row["CODAUXILIAR"].ToString()), new OracleParameter("matricula", matricula));
 
                 count++;
 

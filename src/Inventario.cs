@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Oracle.DataAccess.Client;
 using System.Data;
@@ -7,6 +9,15 @@ namespace BrateVel
 {
     public class Inventario
     {
+        /// <summary>
+        /// A quantity sent by the collector, read as the SQL read it when it was written unquoted:
+        /// '.' is the decimal mark, and any other text throws FormatException.
+        /// </summary>
+        private static decimal Quantidade(string valor)
+        {
+            return decimal.Parse(valor, NumberStyles.Float, CultureInfo.InvariantCulture);
+        }
+
         public DataTable RecuperaCodEndereco(string codfilial, string descricao)
         {
             Uteis.Log("ProcessaInventario", "Recuperando o código do endereço para a descricao " + descricao + "...");
@@ -22,14 +33,13 @@ namespace BrateVel
                                  from pcendereco e
                                 where e.codprod is not null
                                   and e.situacao <> 'I' 
-                                  and e.codfilial = '{0}'
-                                  and e.deposito || '-' || e.rua || '-' || e.predio || '-' || e.nivel || '-' || e.apto = '{1}'";
+                                  and e.codfilial = :codfilial
+                                  and e.deposito || '-' || e.rua || '-' || e.predio || '-' || e.nivel || '-' || e.apto = :descricao";
 
-            comando = string.Format(comando, codfilial, descricao);
             Uteis.Log("ProcessaInventario", "Comando = " + comando);
 
             BancoDados bd = new BancoDados();
-            DataTable dt = bd.ExecutaComando(comando);
+            DataTable dt = bd.ExecutaComando(comando, new OracleParameter("codfilial", codfilial), new OracleParameter("descricao", descricao));
             dt.TableName = "ENDERECO";
             return dt;
         }
@@ -48,13 +58,12 @@ namespace BrateVel
                                       '' nome
                                  from pcendereco e
                                 where e.situacao <> 'I' 
-                                  and e.codfilial = '{0}' ";
-            comando = string.Format(comando, codfilial);
+                                  and e.codfilial = :codfilial ";
             
             Uteis.Log("ProcessaInventario", "Recuperando os endereços...");
             
             BancoDados bd = new BancoDados();
-            DataTable dt = bd.ExecutaComando(comando);
+            DataTable dt = bd.ExecutaComando(comando, new OracleParameter("codfilial", codfilial));
             dt.TableName = "ENDERECO";
             return dt;
         }
@@ -74,18 +83,17 @@ namespace BrateVel
                                  from pcendereco e, pcinventrot i
                                 where e.codprod is not null
                                   and e.situacao <> 'I'
-                                  and e.codfilial = '{0}'
-                                  and e.codprod = {1}
+                                  and e.codfilial = :codfilial
+                                  and e.codprod = :codprod
                                   and i.codprod = e.codprod
                                   and i.codlocal = e.codendereco
-                                  and i.numinvent = {2}
+                                  and i.numinvent = :numinvent
                                   AND i.DTCANCEL IS NULL";
-            comando = string.Format(comando, codfilial, codprod, numinvent);
             
             Uteis.Log("ProcessaInventario", "Recuperando os endereços do produto " + codprod + "...");
             
             BancoDados bd = new BancoDados();
-            DataTable dt = bd.ExecutaComando(comando);
+            DataTable dt = bd.ExecutaComando(comando, new OracleParameter("codfilial", codfilial), new OracleParameter("codprod", codprod), new OracleParameter("numinvent", numinvent));
             dt.TableName = "ENDERECO";
             return dt;
         }
@@ -116,9 +124,9 @@ namespace BrateVel
                                            PCMOVLOJA     L,
                                             PCEST         EST
                                         WHERE I.CODMOVLOJA = L.CODMOVLOJA
-                                        AND L.CODFILIAL = '{0}'
+                                        AND L.CODFILIAL = :codfilial
                                         AND L.TIPO = 'I'                                      
-                                       AND (( L.CODFUNEXPEDICAO = '{1}') OR ( L.CODFUNEXPEDICAO IS NULL))
+                                       AND (( L.CODFUNEXPEDICAO = :matricula) OR ( L.CODFUNEXPEDICAO IS NULL))
                                         AND L.DTBAIXA is null
                                         AND I.CODPROD = P.CODPROD
                                         AND E.CODPROD = P.CODPROD
@@ -144,15 +152,15 @@ namespace BrateVel
                                  AND P.CODPROD = I.CODPROD
                                  AND I.DTATUALIZACAO is null
                                  AND I.DTCANCEL is null
-                                 AND I.CODFILIAL = '{0}'
-                                 AND ((I.CODFUNCMONTAGEM = '{1}') OR (I.CODFUNCMONTAGEM IS NULL))
+                                 AND I.CODFILIAL = :codfilial
+                                 AND ((I.CODFUNCMONTAGEM = :matricula) OR (I.CODFUNCMONTAGEM IS NULL))
                              GROUP BY I.NUMINVENT,
                                       P.CODPROD,
                                       I.CODLOCAL,
                                       I.NOME
                               order by 1,2,3";
             
-            DataTable dt = bd.ExecutaComando(string.Format(comando, codfilial, matricula));
+            DataTable dt = bd.ExecutaComando(comando, new OracleParameter("codfilial", codfilial), new OracleParameter("matricula", matricula));
             dt.TableName = "INVENTARIO";
             Uteis.Log("ProcessaInventario", "Número de registros= " + dt.Rows.Count.ToString());
             return dt;
@@ -164,12 +172,12 @@ namespace BrateVel
         {
             BancoDados bd = new BancoDados();
 
-            DataTable dt = bd.ExecutaComando(String.Format(@"select m.codmovloja, m.dtcadastro 
+            DataTable dt = bd.ExecutaComando(@"select m.codmovloja, m.dtcadastro 
                                                                from pcmovloja m 
-                                                              where m.codfilial = '{0}' 
+                                                              where m.codfilial = :codfilial 
                                                                 and m.tipo = 'I' 
                                                                 and m.dtbaixa is null
-                                                                and m.codfunexpedicao = {1}", codfilial,matricula));
+                                                                and m.codfunexpedicao = :matricula", new OracleParameter("codfilial", codfilial), new OracleParameter("matricula", matricula));
             dt.TableName = "PCMOVLOJA";
             return dt;
         }
@@ -178,7 +186,7 @@ namespace BrateVel
         {
             BancoDados bd = new BancoDados();
 
-            DataTable dt = bd.ExecutaComando(String.Format(@"SELECT *
+            DataTable dt = bd.ExecutaComando(@"SELECT *
                                                        FROM (SELECT L.CODMOVLOJA ID,
                                                                     P.CODPROD,
                                                                     P.DESCRICAO,
@@ -199,12 +207,12 @@ namespace BrateVel
                                                                     PCMOVLOJA     L,
                                                                     PCEST         EST
                                                                 WHERE I.CODMOVLOJA = L.CODMOVLOJA
-                                                                AND L.CODMOVLOJA = {0}
+                                                                AND L.CODMOVLOJA = :codmovloja
                                                                 AND I.CODPROD = P.CODPROD
                                                                 AND E.CODPROD = P.CODPROD
                                                                 AND EST.CODPROD = P.CODPROD
                                                                 AND EST.CODFILIAL = L.CODFILIAL)
-                                                        WHERE RNK = 1", codmovloja));
+                                                        WHERE RNK = 1", new OracleParameter("codmovloja", codmovloja));
             dt.TableName = "ITENS";
             return dt;
         }
@@ -213,13 +221,13 @@ namespace BrateVel
         {
             BancoDados bd = new BancoDados();
 
-            DataTable dt = bd.ExecutaComando(String.Format(@"select i.codprod,
+            DataTable dt = bd.ExecutaComando(@"select i.codprod,
                                                                     e.codauxiliar
                                                                from pcmovlojaitem i, pcmovloja l, pcembalagem e
                                                               where i.codmovloja = l.codmovloja
                                                                 and e.codprod = i.codprod
-                                                                and l.codmovloja = {0}
-                                                           order by i.codprod, e.codauxiliar", codmovloja));
+                                                                and l.codmovloja = :codmovloja
+                                                           order by i.codprod, e.codauxiliar", new OracleParameter("codmovloja", codmovloja));
             dt.TableName = "ITENS_EMB";
             return dt;
         }
@@ -228,14 +236,14 @@ namespace BrateVel
         {
             BancoDados bd = new BancoDados();
 
-            DataTable dt = bd.ExecutaComando(String.Format(@"SELECT I.NUMINVENT, I.NOME
+            DataTable dt = bd.ExecutaComando(@"SELECT I.NUMINVENT, I.NOME
                                                                FROM PCINVENTROT I
                                                               WHERE I.DTATUALIZACAO IS NULL
-                                                                AND I.CODFILIAL = '{0}'
-                                                                AND ((I.CODFUNCMONTAGEM = '{1}') OR (I.CODFUNCMONTAGEM IS NULL))
+                                                                AND I.CODFILIAL = :codfilial
+                                                                AND ((I.CODFUNCMONTAGEM = :matricula) OR (I.CODFUNCMONTAGEM IS NULL))
                                                                 AND I.DTCANCEL is null
                                                              GROUP BY I.NUMINVENT, I.NOME
-                                                             ORDER BY I.NUMINVENT", codfilial, matricula));
+                                                             ORDER BY I.NUMINVENT", new OracleParameter("codfilial", codfilial), new OracleParameter("matricula", matricula));
             dt.TableName = "PCINVENTROT_CAB";
             Uteis.Log("ProcessaInventario", "RecuperaInventarioCabGer = " + dt.Rows.Count.ToString());
             return dt;
@@ -245,7 +253,7 @@ namespace BrateVel
         {
             BancoDados bd = new BancoDados();
                 
-            DataTable dt = bd.ExecutaComando(String.Format(@"SELECT I.NUMINVENT ID,
+            DataTable dt = bd.ExecutaComando(@"SELECT I.NUMINVENT ID,
                                                                     P.CODPROD,
                                                                     I.CODLOCAL,
                                                                     0 QTREGISTRADA,
@@ -265,10 +273,10 @@ namespace BrateVel
                                                                 AND EST.CODFILIAL = I.CODFILIAL
                                                                 AND I.DTATUALIZACAO is null
                                                                 AND I.DTCANCEL is null
-                                                                AND I.NUMINVENT = '{0}'
+                                                                AND I.NUMINVENT = :numinvent
                                                            GROUP BY I.NUMINVENT,
                                                                     P.CODPROD,
-                                                                    I.CODLOCAL", numinvent));
+                                                                    I.CODLOCAL", new OracleParameter("numinvent", numinvent));
             dt.TableName = "PCINVENTROT_IT";
             return dt;
         }
@@ -277,7 +285,7 @@ namespace BrateVel
         {
             BancoDados bd = new BancoDados();
             
-            DataTable dt = bd.ExecutaComando(String.Format(@"SELECT   P.CODPROD
+            DataTable dt = bd.ExecutaComando(@"SELECT   P.CODPROD
                                                                     , P.DESCRICAO
                                                                     , E.QTUNIT
                                                                     , E.EMBALAGEM
@@ -287,10 +295,10 @@ namespace BrateVel
                                                                 AND E.CODPROD = P.CODPROD
                                                                 AND E.CODFILIAL = I.CODFILIAL
                                                                 AND I.DTCANCEL is null
-                                                                AND I.NUMINVENT = '{0}'
-                                                                AND (   (P.CODPROD = '{1}')
-                                                                    OR (E.CODAUXILIAR = '{1}'))
-                                                            ", numinvent, codigo));
+                                                                AND I.NUMINVENT = :numinvent
+                                                                AND (   (P.CODPROD = :codigo)
+                                                                    OR (E.CODAUXILIAR = :codigo))
+                                                            ", new OracleParameter("numinvent", numinvent), new OracleParameter("codigo", codigo));
             dt.TableName = "PCINVENTROT_P";
             return dt;
         }
@@ -298,7 +306,7 @@ namespace BrateVel
         {
             BancoDados bd = new BancoDados();
 
-            DataTable dt = bd.ExecutaComando(String.Format(@"SELECT   I.CODPROD
+            DataTable dt = bd.ExecutaComando(@"SELECT   I.CODPROD
                                                                     , E.CODAUXILIAR
                                                                     , P.descricao
                                                                     , E.qtunit
@@ -307,10 +315,10 @@ namespace BrateVel
                                                                 WHERE L.CODMOVLOJA = I.CODMOVLOJA
                                                                     AND E.CODPROD = I.CODPROD
                                                                     AND E.CODPROD = P.CODPROD
-                                                                    AND L.CODMOVLOJA = '{0}'
-                                                                    AND (   (I.CODPROD = '{1}')
-                                                                    OR (E.CODAUXILIAR = '{1}'))
-                                                            ORDER BY I.CODPROD, E.CODAUXILIAR  ", codmovloja, codigo));
+                                                                    AND L.CODMOVLOJA = :codmovloja
+                                                                    AND (   (I.CODPROD = :codigo)
+                                                                    OR (E.CODAUXILIAR = :codigo))
+                                                            ORDER BY I.CODPROD, E.CODAUXILIAR  ", new OracleParameter("codmovloja", codmovloja), new OracleParameter("codigo", codigo));
             dt.TableName = "PCINVENTROT_P";
             return dt;
         }
@@ -321,13 +329,13 @@ namespace BrateVel
             BancoDados bd = new BancoDados();
 
 
-            DataTable dt = bd.ExecutaComando(String.Format(@"select i.codprod,
+            DataTable dt = bd.ExecutaComando(@"select i.codprod,
                                                                     e.codauxiliar
                                                                from pcinventrot i , pcembalagem e
                                                               where e.codprod = i.codprod
-                                                                and i.numinvent = {0}
+                                                                and i.numinvent = :numinvent
                                                                 and i.dtcancel is null
-                                                           order by i.codprod, e.codauxiliar", numinvent));
+                                                           order by i.codprod, e.codauxiliar", new OracleParameter("numinvent", numinvent));
             dt.TableName = "ITENS_EMB";
             return dt;
         }
@@ -337,12 +345,12 @@ namespace BrateVel
             BancoDados bd = new BancoDados();
 
 
-            DataTable dt = bd.ExecutaComando(String.Format(@"select numinvent 
+            DataTable dt = bd.ExecutaComando(@"select numinvent 
                                                                 from pcinventrot
-                                                            where codfilial = {0} 
-                                                             and codprod = {1}
+                                                            where codfilial = :codfilial 
+                                                             and codprod = :codigo
                                                              and dtatualizacao is null
-                                                             and dtcancel is null", codfilial, codigo));
+                                                             and dtcancel is null", new OracleParameter("codfilial", codfilial), new OracleParameter("codigo", codigo));
             dt.TableName = "ITENS_EMB";
             return dt;
         }
@@ -386,52 +394,60 @@ namespace BrateVel
                     Uteis.Log("ProcessaInventario", ">>> Inventário Loja");
                     comando = @"update pcmovlojaitem i
                                        {0}, 
-                                       i.codfuncad = {1},
+                                       i.codfuncad = :matricula,
                                        i.dtcadastro = sysdate
-                                 where i.codprod = {2}
-                                   and i.codmovloja = {3}";
+                                 where i.codprod = :codprod
+                                   and i.codmovloja = :numinvent";
                     try
                     {
                         string setqt = "";
+                        List<OracleParameter> parametros = new List<OracleParameter> { new OracleParameter("matricula", matricula), new OracleParameter("codprod", dr["CODPROD"].ToString()), new OracleParameter("numinvent", numinvent) };
 
                         // Verifica se tem quantidade 1, 2 ou 3 a ser enviada para ser atualizada no campo CONTAGEM-1, 2, 3
-                        if ((Convert.ToDouble(dr["QTREGISTRADA"]) > 0 && dr["QTREGISTRADA"].ToString().Length < 6)
+                        if ((Convert.ToDouble(dr["QTREGISTRADA"]) > 0 && dr["QTREGISTRADA"].ToString().Length <= 6)
                             || (Convert.ToDouble(dr["QTREGISTRADA2"]) > 0 && dr["QTREGISTRADA2"].ToString().Length <= 6)
                             || (Convert.ToDouble(dr["QTREGISTRADA3"]) > 0 && dr["QTREGISTRADA3"].ToString().Length <= 6))
                         {
                             if (Convert.ToDouble(dr["QTREGISTRADA"]) > 0 && dr["QTREGISTRADA"].ToString().Length <= 6)
                             {
-                                setqt = "set i.qtregistrada = nvl(i.qtregistrada,0) + " + valor1;
+                                setqt = "set i.qtregistrada = nvl(i.qtregistrada,0) + :valor1";
+                                parametros.Add(new OracleParameter("valor1", Quantidade(valor1)));
                             }
 
                             if (Convert.ToDouble(dr["QTREGISTRADA2"]) > 0 && dr["QTREGISTRADA2"].ToString().Length <= 6)
                             {
+                                parametros.Add(new OracleParameter("valor2", Quantidade(valor2)));
                                 if (string.IsNullOrEmpty(setqt))
                                 {
-                                    setqt = "set i.qtregistrada2 = nvl(i.qtregistrada2,0) + " + valor2;
+                                    setqt = "set i.qtregistrada2 = nvl(i.qtregistrada2,0) + :valor2";
                                 }
                                 else
                                 {
-                                    setqt = setqt + " ,i.qtregistrada2 = nvl(i.qtregistrada2,0) + " + valor2;
+                                    setqt = setqt + " ,i.qtregistrada2 = nvl(i.qtregistrada2,0) + :valor2";
                                 }
                             }
 
                             if (Convert.ToDouble(dr["QTREGISTRADA3"]) > 0 && dr["QTREGISTRADA3"].ToString().Length <= 6)
                             {
+                                parametros.Add(new OracleParameter("valor3", Quantidade(valor3)));
                                 if (string.IsNullOrEmpty(setqt))
                                 {
-                                    setqt = "set i.qtregistrada3 = nvl(i.qtregistrada3,0) + " + valor3;
+                                    setqt = "set i.qtregistrada3 = nvl(i.qtregistrada3,0) + :valor3";
                                 }
                                 else
                                 {
-                                    setqt = setqt + " ,i.qtregistrada3 = nvl(i.qtregistrada3,0) + " + valor3;
+                                    setqt = setqt + " ,i.qtregistrada3 = nvl(i.qtregistrada3,0) + :valor3";
                                 }
                             }
                         }
 
-                        string comandoInventario = String.Format(comando, setqt, matricula, dr["CODPROD"].ToString(), numinvent);
+                        // A count with no quantity to add changes none, but still records who counted
+                        // and when.
+                        if (string.IsNullOrEmpty(setqt)) setqt = "set i.qtregistrada = i.qtregistrada";
+
+                        string comandoInventario = String.Format(comando, setqt);
                         Uteis.Log("ProcessaInventario","Comando = " + comandoInventario);
-                        bd.ExecutaComando(comandoInventario);
+                        bd.ExecutaComando(comandoInventario, parametros.ToArray());
                         Qtde++;
                     }
                     catch (Exception ex)
@@ -451,44 +467,47 @@ namespace BrateVel
                 {
                     bool IsEnderecado = false;
                     Uteis.Log("ProcessaInventario", ">>> Inventário Geral");
-
-                    // Verifica se o numero de inventário está sendo cancelado
-                    comando = @"select 1 dtcancel from pcinventrot where numinvent = {0} and dtcancel is null";
-                    if (bd.ExecutaComando(String.Format(comando, numinvent)).Rows.Count == 0)
-                    {
-                        throw new Exception("Inventário cancelado ou sem itens.");
-                    }
-
-
-                    if (Convert.ToInt32(dr["CODLOCAL"].ToString()) > 0)
-                    {
-                        comando = @"update pcinventrot i
-                                           {0}
-                                         where i.codprod = {1}
-                                           and i.numinvent = {2}
-                                           and i.codfilial = '{3}'
-                                           and i.codlocal = '{4}'";
-                        Uteis.Log("Update endereco", comando);
-                        IsEnderecado = true;
-                    }
-                    else
-                    {
-                        comando = @"update pcinventrot i
-                                           {0}
-                                         where i.codprod = {1}
-                                           and i.numinvent = {2}
-                                           and i.codfilial = '{3}'";
-                    }
-                    Uteis.Log("ProcessaInventario","> Endereçamento = " + IsEnderecado.ToString());
+                    // The whole row is inside the try, so a cancelled inventory or a bad location is
+                    // reported for that row and the other rows are still processed.
                     try
                     {
-                        DataTable estoque = bd.ExecutaComando(String.Format(@"SELECT QTESTGER, QTRESERV, QTINDENIZ FROM PCEST WHERE CODPROD = {0} AND CODFILIAL = '{1}'", dr["CODPROD"].ToString(), codfilial));
+                        // Verifica se o numero de inventário está sendo cancelado
+                        comando = @"select 1 dtcancel from pcinventrot where numinvent = :numinvent and dtcancel is null";
+                        if (bd.ExecutaComando(comando, new OracleParameter("numinvent", numinvent)).Rows.Count == 0)
+                        {
+                            throw new Exception("Inventário cancelado ou sem itens.");
+                        }
+
+
+                        if (Convert.ToInt32(dr["CODLOCAL"].ToString()) > 0)
+                        {
+                            comando = @"update pcinventrot i
+                                               {0}
+                                             where i.codprod = :codprod
+                                               and i.numinvent = :numinvent
+                                               and i.codfilial = :codfilial
+                                               and i.codlocal = :codlocal";
+                            Uteis.Log("Update endereco", comando);
+                            IsEnderecado = true;
+                        }
+                        else
+                        {
+                            comando = @"update pcinventrot i
+                                               {0}
+                                             where i.codprod = :codprod
+                                               and i.numinvent = :numinvent
+                                               and i.codfilial = :codfilial";
+                        }
+                        Uteis.Log("ProcessaInventario","> Endereçamento = " + IsEnderecado.ToString());
+                        DataTable estoque = bd.ExecutaComando(@"SELECT QTESTGER, QTRESERV, QTINDENIZ FROM PCEST WHERE CODPROD = :codprod AND CODFILIAL = :codfilial", new OracleParameter("codprod", dr["CODPROD"].ToString()), new OracleParameter("codfilial", codfilial));
 
                         string setqt = "";
+                        List<OracleParameter> parametros = new List<OracleParameter> { new OracleParameter("codprod", dr["CODPROD"].ToString()), new OracleParameter("numinvent", numinvent), new OracleParameter("codfilial", codfilial) };
+                        if (IsEnderecado) parametros.Add(new OracleParameter("codlocal", dr["CODLOCAL"].ToString()));
                         if (Convert.ToDouble(dr["QTREGISTRADA"]) > 0)
                         {
-                            setqt = String.Format(@"SET I.DATACONT1 = SYSDATE, I.QT1 = nvl(I.QT1,0) + {0}, ALTEROUCONTAGEM = 'S', QTESTGER1 = {1}, QTRESERV1 = {2}, QTINDENIZ1 = {3}",
-                                valor1,
+                            parametros.Add(new OracleParameter("valor1", Quantidade(valor1)));
+                            setqt = String.Format(@"SET I.DATACONT1 = SYSDATE, I.QT1 = nvl(I.QT1,0) + :valor1, ALTEROUCONTAGEM = 'S', QTESTGER1 = {0}, QTRESERV1 = {1}, QTINDENIZ1 = {2}",
                                 estoque.Rows[0]["QTESTGER"].ToString().Replace(",", "."),
                                 estoque.Rows[0]["QTRESERV"].ToString().Replace(",", "."),
                                 estoque.Rows[0]["QTINDENIZ"].ToString().Replace(",", "."));
@@ -496,18 +515,17 @@ namespace BrateVel
 
                         if (Convert.ToDouble(dr["QTREGISTRADA2"]) > 0)
                         {
+                            parametros.Add(new OracleParameter("valor2", Quantidade(valor2)));
                             if (string.IsNullOrEmpty(setqt))
                             {
-                                setqt = String.Format(@"SET I.DATACONT2 = SYSDATE, I.QT2 = nvl(I.QT2,0) + {0}, ALTEROUCONTAGEM = 'S', QTESTGER2 = {1}, QTRESERV2 = {2}, QTINDENIZ2 = {3}",
-                                    valor2,
+                                setqt = String.Format(@"SET I.DATACONT2 = SYSDATE, I.QT2 = nvl(I.QT2,0) + :valor2, ALTEROUCONTAGEM = 'S', QTESTGER2 = {0}, QTRESERV2 = {1}, QTINDENIZ2 = {2}",
                                     estoque.Rows[0]["QTESTGER"].ToString().Replace(",", "."),
                                     estoque.Rows[0]["QTRESERV"].ToString().Replace(",", "."),
                                     estoque.Rows[0]["QTINDENIZ"].ToString().Replace(",", "."));
                             }
                             else
                             {
-                                setqt += String.Format(@", I.DATACONT2 = SYSDATE, I.QT2 = nvl(I.QT2,0) + {0}, QTESTGER2 = {1}, QTRESERV2 = {2}, QTINDENIZ2 = {3}",
-                                    valor2,
+                                setqt += String.Format(@", I.DATACONT2 = SYSDATE, I.QT2 = nvl(I.QT2,0) + :valor2, QTESTGER2 = {0}, QTRESERV2 = {1}, QTINDENIZ2 = {2}",
                                     estoque.Rows[0]["QTESTGER"].ToString().Replace(",", "."),
                                     estoque.Rows[0]["QTRESERV"].ToString().Replace(",", "."),
                                     estoque.Rows[0]["QTINDENIZ"].ToString().Replace(",", "."));
@@ -516,18 +534,17 @@ namespace BrateVel
 
                         if (Convert.ToDouble(dr["QTREGISTRADA3"]) > 0)
                         {
+                            parametros.Add(new OracleParameter("valor3", Quantidade(valor3)));
                             if (string.IsNullOrEmpty(setqt))
                             {
-                                setqt = String.Format(@"SET I.DATACONT3 = SYSDATE, I.QT3 = nvl(I.QT3,0) + {0}, ALTEROUCONTAGEM = 'S', QTESTGER3 = {1}, QTRESERV3 = {2}, QTINDENIZ3 = {3}",
-                                   valor3,
+                                setqt = String.Format(@"SET I.DATACONT3 = SYSDATE, I.QT3 = nvl(I.QT3,0) + :valor3, ALTEROUCONTAGEM = 'S', QTESTGER3 = {0}, QTRESERV3 = {1}, QTINDENIZ3 = {2}",
                                    estoque.Rows[0]["QTESTGER"].ToString().Replace(",", "."),
                                    estoque.Rows[0]["QTRESERV"].ToString().Replace(",", "."),
                                    estoque.Rows[0]["QTINDENIZ"].ToString().Replace(",", "."));
                             }
                             else
                             {
-                                setqt += String.Format(@", I.DATACONT3 = SYSDATE, I.QT3 = nvl(I.QT3,0) + {0}, QTESTGER3 = {1}, QTRESERV3 = {2}, QTINDENIZ3 = {3}",
-                                  valor3,
+                                setqt += String.Format(@", I.DATACONT3 = SYSDATE, I.QT3 = nvl(I.QT3,0) + :valor3, QTESTGER3 = {0}, QTRESERV3 = {1}, QTINDENIZ3 = {2}",
                                   estoque.Rows[0]["QTESTGER"].ToString().Replace(",", "."),
                                   estoque.Rows[0]["QTRESERV"].ToString().Replace(",", "."),
                                   estoque.Rows[0]["QTINDENIZ"].ToString().Replace(",", "."));
@@ -536,57 +553,56 @@ namespace BrateVel
 
                         if (Convert.ToDouble(dr["QTAVARIA1"]) > 0)
                         {
+                            parametros.Add(new OracleParameter("avaria1", Quantidade(valor1avaria)));
                             if (string.IsNullOrEmpty(setqt))
                             {
-                                setqt = "set i.qtavaria1 = nvl(i.qtavaria1,0) + " + valor1avaria + ", ALTEROUCONTAGEM = 'S' ";
+                                setqt = "set i.qtavaria1 = nvl(i.qtavaria1,0) + :avaria1, ALTEROUCONTAGEM = 'S' ";
                             }
                             else
                             {
-                                setqt = setqt + ", i.qtavaria1 = nvl(i.qtavaria1,0) + " + valor1avaria;
+                                setqt = setqt + ", i.qtavaria1 = nvl(i.qtavaria1,0) + :avaria1";
                             }
                         }
 
                         if (Convert.ToDouble(dr["QTAVARIA2"]) > 0)
                         {
+                            parametros.Add(new OracleParameter("avaria2", Quantidade(valor2avaria)));
                             if (string.IsNullOrEmpty(setqt))
                             {
-                                setqt = "set i.qtavaria2 = nvl(i.qtavaria2,0) + " + valor2avaria + ", ALTEROUCONTAGEM = 'S' ";
+                                setqt = "set i.qtavaria2 = nvl(i.qtavaria2,0) + :avaria2, ALTEROUCONTAGEM = 'S' ";
                             }
                             else
                             {
-                                setqt = setqt + ", i.qtavaria2 = nvl(i.qtavaria2,0) + " + valor2avaria;
+                                setqt = setqt + ", i.qtavaria2 = nvl(i.qtavaria2,0) + :avaria2";
                             }
                         }
 
                         if (Convert.ToDouble(dr["QTAVARIA3"]) > 0)
                         {
+                            parametros.Add(new OracleParameter("avaria3", Quantidade(valor3avaria)));
                             if (string.IsNullOrEmpty(setqt))
                             {
-                                setqt = "set i.qtavaria3 = nvl(i.qtavaria3,0) + " + valor3avaria + ", ALTEROUCONTAGEM = 'S' ";
+                                setqt = "set i.qtavaria3 = nvl(i.qtavaria3,0) + :avaria3, ALTEROUCONTAGEM = 'S' ";
                             }
                             else
                             {
-                                setqt = setqt + " ,i.qtavaria3 = nvl(i.qtavaria3,0) + " + valor3avaria;
+                                setqt = setqt + " ,i.qtavaria3 = nvl(i.qtavaria3,0) + :avaria3";
                             }
                         }
+                        // With no quantity to add, the row changes nothing.
+                        if (string.IsNullOrEmpty(setqt)) setqt = "SET I.QT1 = I.QT1";
                         string rule = "";
                         // Se produto endereçado, aplica o comando com código do local, caso contrário aplica sem o código do local.
                         if (IsEnderecado)
                         {
-                            rule = String.Format(comando,
-                            setqt,
-                            dr["CODPROD"].ToString(),
-                            numinvent,
-                            codfilial,
-                            dr["CODLOCAL"].ToString());
+                            rule = String.Format(comando, setqt);
 
-                            string queryLog = "select * from pcinventrot where codprod = {0} and numinvent = {1} and codfilial = '{2}' and codlocal = {3}";
-                            queryLog = String.Format(queryLog, 
-                                dr["CODPROD"].ToString(),
-                                numinvent,
-                                codfilial,
-                                dr["CODLOCAL"].ToString());
-                            DataTable dtLog = bd.ExecutaComando(queryLog);
+                            string queryLog = "select * from pcinventrot where codprod = :codprod and numinvent = :numinvent and codfilial = :codfilial and codlocal = :codlocal";
+                            DataTable dtLog = bd.ExecutaComando(queryLog, 
+                                new OracleParameter("codprod", dr["CODPROD"].ToString()),
+                                new OracleParameter("numinvent", numinvent),
+                                new OracleParameter("codfilial", codfilial),
+                                new OracleParameter("codlocal", dr["CODLOCAL"].ToString()));
 
                             if (dtLog.Rows.Count == 0)
                             {
@@ -606,18 +622,13 @@ namespace BrateVel
                         }
                         else
                         {
-                            rule = String.Format(comando,
-                            setqt,
-                            dr["CODPROD"].ToString(),
-                            numinvent,
-                            codfilial);
+                            rule = String.Format(comando, setqt);
 
-                            string queryLog = "select * from pcinventrot where codprod = {0} and numinvent = {1} and codfilial = '{2}'";
-                            queryLog = String.Format(queryLog,
-                                dr["CODPROD"].ToString(),
-                                numinvent,
-                                codfilial);
-                            DataTable dtLog = bd.ExecutaComando(queryLog);
+                            string queryLog = "select * from pcinventrot where codprod = :codprod and numinvent = :numinvent and codfilial = :codfilial";
+                            DataTable dtLog = bd.ExecutaComando(queryLog,
+                                new OracleParameter("codprod", dr["CODPROD"].ToString()),
+                                new OracleParameter("numinvent", numinvent),
+                                new OracleParameter("codfilial", codfilial));
 
                             if (dtLog.Rows.Count == 0)
                             {
@@ -639,7 +650,7 @@ namespace BrateVel
                         Uteis.Log("ProcessaInventario", "QtReserv = " + estoque.Rows[0]["QTRESERV"].ToString());
                         Uteis.Log("ProcessaInventario", "QtIndeiz = " + estoque.Rows[0]["QTINDENIZ"].ToString());
                         Uteis.Log("ProcessaInventario", "Comando = " + rule);
-                        bd.ExecutaComando(rule);
+                        bd.ExecutaComando(rule, parametros.ToArray());
                         Qtde++;
                     }
                     catch (Exception ex)
@@ -679,11 +690,14 @@ namespace BrateVel
             int Qtde = 0;
 
 
-            string numinvent = bd.ExecutaComando("select c.proxnuminventrot from pcconsum c").Rows[0]["proxnuminventrot"].ToString();
+            // The number is taken, with the row locked, in the same transaction as every insert, so
+            // two devices never get the same number and a refused product leaves nothing behind.
+            bd.IniciarTransacao();
+            string numinvent = bd.ExecutaComando("select c.proxnuminventrot from pcconsum c for update").Rows[0]["proxnuminventrot"].ToString();
             bd.ExecutaComando("update pcconsum set proxnuminventrot = nvl(proxnuminventrot,0) + 1");
 
             comando = @"insert into pcinventrot (numinvent,data,codfilial,codfuncmontagem,codlocal,qtestger,codprod,numseq,inventariasomenteavaria,inventavaria,qt1,nome,qtavaria1, alteroucontagem,qtestger1, qtreserv1 , qtindeniz1 )
-                        values (                       {0},trunc(sysdate),'{1}',{2},'0',{3},{4},{5},'N', '{9}',{6},'{7}',{8}, 'S', {10}, {11},{12})";
+                        values (                       :numinvent,trunc(sysdate),:codfilial,:matricula,'0',:qtestger,:codprod,:numseq,'N', :inventavaria,:qt,:nome,:qtavaria, 'S', :qtestger, :qtreserv,:qtindeniz)";
 
             foreach (DataRow dr in dt.Rows)
             {
@@ -691,7 +705,7 @@ namespace BrateVel
                 DataTable dtVerificaInventario = null;
                 try
                 {
-                    dtEstoque = bd.ExecutaComando(String.Format(@"select nvl(qtestger,0) QTESTGER, NVL(qtreserv,0) QTRESERV, NVL(qtindeniz,0) QTINDENIZ from pcest where codprod = {0} and codfilial = '{1}'", dr["CODPROD"].ToString(), codfilial));
+                    dtEstoque = bd.ExecutaComando(@"select nvl(qtestger,0) QTESTGER, NVL(qtreserv,0) QTRESERV, NVL(qtindeniz,0) QTINDENIZ from pcest where codprod = :codprod and codfilial = :codfilial", new OracleParameter("codprod", dr["CODPROD"].ToString()), new OracleParameter("codfilial", codfilial));
                     Uteis.Log("Estoque", "Estoque: QTESTGER: " + dtEstoque.Rows[0]["qtestger"].ToString().Replace(",", ".") + "QTRESERV: " + dtEstoque.Rows[0]["qtreserv"].ToString().Replace(",", ".") + "QTINDENIZ: " + dtEstoque.Rows[0]["qtindeniz"].ToString().Replace(",", "."));
                 }
                 catch (Exception)
@@ -709,11 +723,12 @@ namespace BrateVel
 
                 if (string.IsNullOrEmpty(dr["NOME"].ToString()))
                 {
-                    string queryCount = @"select count(1) contador from pcinventrot where codprod = {0} and codfilial = {1} and dtatualizacao is null and dtcancel is null";
-                    dtVerificaInventario = bd.ExecutaComando(string.Format(queryCount, dr["CODPROD"].ToString(), codfilial));
+                    string queryCount = @"select count(1) contador from pcinventrot where codprod = :codprod and codfilial = :codfilial and dtatualizacao is null and dtcancel is null";
+                    dtVerificaInventario = bd.ExecutaComando(queryCount, new OracleParameter("codprod", dr["CODPROD"].ToString()), new OracleParameter("codfilial", codfilial));
                     Uteis.Log("Estoque", Convert.ToString(dtVerificaInventario.Rows[0]["contador"]));
                     if (Convert.ToDouble(dtVerificaInventario.Rows[0]["contador"]) != 0)
                     {
+                        bd.RollbackTransacao();
                         throw new Exception("Produto " + dr["CODPROD"].ToString() + " em outro inventario.");
                     }
                 }
@@ -743,30 +758,30 @@ namespace BrateVel
                         dtEstoque.Rows[0]["qtestger"].ToString().Replace(",", ".") == "" ? "0" : dtEstoque.Rows[0]["qtestger"].ToString().Replace(",", "."),
                         dtEstoque.Rows[0]["qtreserv"].ToString().Replace(",", ".") == "" ? "0" : dtEstoque.Rows[0]["qtreserv"].ToString().Replace(",", "."),
                         dtEstoque.Rows[0]["qtindeniz"].ToString().Replace(",", ".") == "" ? "0" : dtEstoque.Rows[0]["qtindeniz"].ToString().Replace(",", ".")));
-                    bd.ExecutaComando(string.Format(comando,
-                        numinvent,
-                        codfilial,
-                        matricula,
-                        dtEstoque.Rows[0]["qtestger"].ToString().Replace(",", "."),
-                        dr["CODPROD"].ToString(),
-                        seq.ToString(),
-                        dr["QT"].ToString().Trim(),
-                        dr["NOME"].ToString(),
-                        qtd_avaria,
-                        AlterouContagem,
-                        dtEstoque.Rows[0]["qtestger"].ToString().Replace(",", ".") == "" ? "0" : dtEstoque.Rows[0]["qtestger"].ToString().Replace(",", "."),
-                        dtEstoque.Rows[0]["qtreserv"].ToString().Replace(",", ".") == "" ? "0" : dtEstoque.Rows[0]["qtreserv"].ToString().Replace(",", "."),
-                        dtEstoque.Rows[0]["qtindeniz"].ToString().Replace(",", ".") == "" ? "0" : dtEstoque.Rows[0]["qtindeniz"].ToString().Replace(",", ".")
-                    ));
+                    bd.ExecutaComando(comando,
+                        new OracleParameter("numinvent", numinvent),
+                        new OracleParameter("codfilial", codfilial),
+                        new OracleParameter("matricula", matricula),
+                        new OracleParameter("qtestger", dtEstoque.Rows[0]["qtestger"]),
+                        new OracleParameter("codprod", dr["CODPROD"].ToString()),
+                        new OracleParameter("numseq", seq),
+                        new OracleParameter("qt", Quantidade(dr["QT"].ToString().Trim())),
+                        new OracleParameter("nome", dr["NOME"].ToString()),
+                        new OracleParameter("qtavaria", Quantidade(qtd_avaria)),
+                        new OracleParameter("inventavaria", AlterouContagem),
+                        new OracleParameter("qtreserv", dtEstoque.Rows[0]["qtreserv"]),
+                        new OracleParameter("qtindeniz", dtEstoque.Rows[0]["qtindeniz"]));
                     Qtde++;
                 }
                 catch (Exception ex)
                 {
                     Uteis.Log("CriaNovoInventario - Erro ao inserir", ex.Message);
+                    bd.RollbackTransacao();
                     return String.Format("Produto {0} em inventário", dr["CODPROD"].ToString());
                 }
                 seq++;
             }
+            bd.FinalizarTransacao();
             Uteis.Log("CriaNovoInventario", "Qtde registros a inseridos: " + Qtde.ToString());
             retorno = "";
             return retorno;

@@ -23,10 +23,27 @@ namespace BrateVel.Tests
             var r = Processa("Abastecimento", Tabela(Colunas, new object[] { 1, "C", 100, 6, "" }, new object[] { 1, "C", 200, 0, 4 }));
 
             Assert.Equal("OK", r.Retorno);
-            Assert.Equal(new[] { "100:10:6:6::10", "200:0:0:0:AVARIADO:10" },
+            Assert.Equal(new[] { "100:10:16:6::10", "200:0:0:0:AVARIADO:10" },
                 Linhas(S.Consulta("select codprod, qtfrentelojaant, qtfrentelojaatual, qtregistrada, motivo, codfuncad from pcmovlojaitem")));
             Assert.Equal(16, Convert.ToInt32(S.Valor("select qtfrenteloja from pcest where codprod = 100")));
             Assert.Equal("10:1", Linhas(S.Consulta("select codfunbaixa, count(dtbaixa) from pcmovloja group by codfunbaixa")).Single());
+        }
+
+        [Fact]
+        public void PedidoEnviadoDeNovoNaoSomaDuasVezes()
+        {
+            S.Inserir("pcest", new { codprod = 100, codfilial = "1", qtfrenteloja = 10 });
+            S.Inserir("pcmovloja", new { codmovloja = 3, codfilial = "1", tipo = "R", codfunexpedicao = 10 });
+            S.Inserir("pcmovlojaitem", new { codmovloja = 3, codprod = 100, qtlancamento = 6 });
+            S.Inserir("pcmovlojaitem", new { codmovloja = 3, codprod = 200, qtlancamento = 2 });
+            var pedido = Tabela(Colunas, new object[] { 3, "C", 100, 6, "" }, new object[] { 3, "C", 200, 0, "" });
+
+            Processa("Abastecimento", pedido);
+            Assert.Equal(":", Linhas(S.Consulta("select codfunbaixa, dtbaixa from pcmovloja")).Single());
+            Processa("Abastecimento", pedido);
+
+            Assert.Equal(16, Convert.ToInt32(S.Valor("select qtfrenteloja from pcest where codprod = 100")));
+            Assert.Equal("16:16", Linhas(S.Consulta("select qtfrentelojaant, qtfrentelojaatual from pcmovlojaitem where codprod = 100")).Single());
         }
 
         [Fact]
@@ -55,6 +72,19 @@ namespace BrateVel.Tests
                 Linhas(S.Consulta("select codmovloja, codfilial, tipo, localabastecimento, codlocalarmazenagem, codimp, codrotina, codfuncad from pcmovloja")));
             Assert.Equal(new[] { "1:100:2", "2:100:5" }, Linhas(S.Consulta("select codmovloja, codprod, qtlancamento from pcmovlojaitem")));
             Assert.All(Coluna(S.Consulta("select codauxiliar from pcmovlojaitem"), "codauxiliar"), c => Assert.Contains(c, new[] { "7890", "7891" }));
+        }
+
+        [Fact]
+        public void PedidosSimultaneosTomamCodigosDiferentes()
+        {
+            ProdutoTests.Semear(S);
+            Func<Dados> pedido = () => new Dados { Nome = "AbastecimentoProduto", CodFilial = "1", Matricula = "10",
+                                                   Tabela = Tabela("CODPROD,QTD,LOCALABASTECIMENTO,CODLOCALARMAZENAGEM", new object[] { 100, 5, "G", 3 }) };
+
+            Assert.All(AoMesmoTempo("pcmovloja", pedido(), pedido()), r => Assert.Equal("OK", r.Retorno));
+
+            Assert.Equal(new[] { "1", "2" }, Linhas(S.Consulta("select codmovloja from pcmovloja")));
+            Assert.Equal(new[] { "1", "2" }, Linhas(S.Consulta("select codmovloja from pcmovlojaitem")));
         }
     }
 }

@@ -195,6 +195,19 @@ namespace BrateVel.Tests
         protected Dados Processa(string nome, DataTable tabela, string codigo = null, string codigo2 = null, string codigo3 = null, string filial = "1", string matricula = "10", string retorno = null) =>
             Cliente.ProcessaInformacao(new Dados { Nome = nome, Codigo = codigo, Codigo2 = codigo2, Codigo3 = codigo3, CodFilial = filial, Matricula = matricula, Tabela = tabela, Retorno = retorno });
 
+        /// <summary>Sends the two requests at once while the table is locked, so that both reach it together.</summary>
+        protected Dados[] AoMesmoTempo(string tabela, Dados a, Dados b)
+        {
+            System.Threading.Tasks.Task<Dados> ta, tb;
+            using (S.Bloquear(tabela))
+            {
+                ta = System.Threading.Tasks.Task.Run(() => S.Cliente().ProcessaInformacao(a));
+                tb = System.Threading.Tasks.Task.Run(() => S.Cliente().ProcessaInformacao(b));
+                Thread.Sleep(2000);
+            }
+            return new[] { ta.Result, tb.Result };
+        }
+
         /// <summary>One column of a table, each value as invariant text.</summary>
         protected static string[] Coluna(DataTable t, string coluna) =>
             t.Rows.Cast<DataRow>().Select(r => Convert.ToString(r[coluna], System.Globalization.CultureInfo.InvariantCulture)).ToArray();
