@@ -58,6 +58,12 @@ namespace BrateVel
 
     public class PreDevAvaria
     {
+        /// <summary>
+        /// Held by the service around ProcessaPreDevAvaria, so that two calls at once never read
+        /// the same MAX+1 number before either has committed its headers.
+        /// </summary>
+        public static readonly object TravaNumero = new object();
+
         public DataTable RecuperaPreDevAvaria(string codfilial)
         {
             Uteis.Log("RecuperaPreDevAvaria", "Recuperando os produtos para a pré-devolução. Filial= " + codfilial);
@@ -161,6 +167,9 @@ namespace BrateVel
             if (dt.Rows.Count > 0)
             {
                 BancoDados bd = new BancoDados();
+                // All headers and items are committed together; a failed command closes the
+                // connection, which undoes what this call inserted before it.
+                bd.IniciarTransacao();
 
                 Uteis.Log("ProcessaPreDevAvaria", "Processando pré-devolução de avaria. Tabela=" + dt.Rows.Count.ToString());
 
@@ -209,6 +218,7 @@ namespace BrateVel
                     catch (Exception)
                     {
                         Uteis.Log("ProcessaPreDevAvaria", "Comando = " + sql);
+                        bd.RollbackTransacao();
                         return "Erro ao inserir cabeçalho.";
                     }
 
@@ -240,6 +250,7 @@ namespace BrateVel
                     }
                 }
 
+                bd.FinalizarTransacao();
                 return "OK";
             }
             else

@@ -52,23 +52,23 @@ namespace BrateVel
             else
                 r["UTILIZACONFERENCIA"] = "N";
 
-            Comando = "select valor from pcparametrorf where nome = 'ORDEMSEPARACAOPEDIDO' and codfilial = '{0}'";
-            Retorno = BD.ExecutaComando(string.Format(Comando, codfilial));
+            Comando = "select valor from pcparametrorf where nome = 'ORDEMSEPARACAOPEDIDO' and codfilial = :codfilial";
+            Retorno = BD.ExecutaComando(Comando, new OracleParameter("codfilial", codfilial));
             if (Retorno.Rows.Count > 0)
             {
                 r["ORDEMSEPARACAOPEDIDO"] = Retorno.Rows[0]["VALOR"].ToString();
             }
             
-            Comando = "select valor from pcparametrorf where nome = 'PERCDIVFECHACONFCARREG' and codfilial = '{0}'";
-            Retorno = BD.ExecutaComando(string.Format(Comando, codfilial));
+            Comando = "select valor from pcparametrorf where nome = 'PERCDIVFECHACONFCARREG' and codfilial = :codfilial";
+            Retorno = BD.ExecutaComando(Comando, new OracleParameter("codfilial", codfilial));
             if (Retorno.Rows.Count > 0)
             {
                 r["PERCDIVFECHACONFCARREG"] = Retorno.Rows[0]["VALOR"].ToString();
             }
 
             string tmp = "";
-            Comando = "select valor from pcparametrorf where nome = 'TIPOSEPARACAOCONFERENCIA' and codfilial = '{0}'";
-            Retorno = BD.ExecutaComando(string.Format(Comando, codfilial));
+            Comando = "select valor from pcparametrorf where nome = 'TIPOSEPARACAOCONFERENCIA' and codfilial = :codfilial";
+            Retorno = BD.ExecutaComando(Comando, new OracleParameter("codfilial", codfilial));
             if (Retorno.Rows.Count > 0)
             {
                 r["TIPOSEPARACAOCONFERENCIA"] = Retorno.Rows[0]["VALOR"].ToString();
@@ -77,47 +77,47 @@ namespace BrateVel
 
             if (tmp == "Pedido")
             {
-                Comando = "select valor from pcparametrorf where nome = 'CONFERENCIACEGAPEDIDO' and codfilial = '{0}'";
+                Comando = "select valor from pcparametrorf where nome = 'CONFERENCIACEGAPEDIDO' and codfilial = :codfilial";
             }
             else {
-                Comando = "select valor from pcparametrorf where nome = 'CONFERENCIACEGACARGA' and codfilial = '{0}'"; 
+                Comando = "select valor from pcparametrorf where nome = 'CONFERENCIACEGACARGA' and codfilial = :codfilial"; 
             }
-            Retorno = BD.ExecutaComando(string.Format(Comando, codfilial));
+            Retorno = BD.ExecutaComando(Comando, new OracleParameter("codfilial", codfilial));
             if (Retorno.Rows.Count > 0)
             {
                 r["CONFERENCIACEGA"] = Retorno.Rows[0]["VALOR"].ToString();
             }
 
-            Comando = "select valor from pcparametrorf where nome = 'SEPARACAOUNITARIA' and codfilial = '{0}'";
-            Retorno = BD.ExecutaComando(string.Format(Comando, codfilial));
+            Comando = "select valor from pcparametrorf where nome = 'SEPARACAOUNITARIA' and codfilial = :codfilial";
+            Retorno = BD.ExecutaComando(Comando, new OracleParameter("codfilial", codfilial));
             if (Retorno.Rows.Count > 0)
             {
                 r["SEPARACAOUNITARIA"] = Retorno.Rows[0]["VALOR"].ToString();
             }
 
-            Comando = "select valor from pcparametrorf where nome = 'CONFERENCIAUNITARIA' and codfilial = '{0}'";
-            Retorno = BD.ExecutaComando(string.Format(Comando, codfilial));
+            Comando = "select valor from pcparametrorf where nome = 'CONFERENCIAUNITARIA' and codfilial = :codfilial";
+            Retorno = BD.ExecutaComando(Comando, new OracleParameter("codfilial", codfilial));
             if (Retorno.Rows.Count > 0)
             {
                 r["CONFERENCIAUNITARIA"] = Retorno.Rows[0]["VALOR"].ToString();
             }
 
-            Comando = "select valor from pcparametrorf where nome = 'ERPRETAGUARDA' and codfilial = '{0}'";
-            Retorno = BD.ExecutaComando(string.Format(Comando, codfilial));
+            Comando = "select valor from pcparametrorf where nome = 'ERPRETAGUARDA' and codfilial = :codfilial";
+            Retorno = BD.ExecutaComando(Comando, new OracleParameter("codfilial", codfilial));
             if (Retorno.Rows.Count > 0)
             {
                 r["ERPRETAGUARDA"] = Retorno.Rows[0]["VALOR"].ToString();
             }
 
-            Comando = "select valor from pcparamfilial where nome = 'FIL_TIPOPRECIFICACAO' and codfilial = '{0}'";
-            Retorno = BD.ExecutaComando(string.Format(Comando, codfilial));
+            Comando = "select valor from pcparamfilial where nome = 'FIL_TIPOPRECIFICACAO' and codfilial = :codfilial";
+            Retorno = BD.ExecutaComando(Comando, new OracleParameter("codfilial", codfilial));
             if (Retorno.Rows.Count > 0)
             {
                 r["TIPOPRECIFICACAO"] = Retorno.Rows[0]["VALOR"].ToString();
             }
 
-            Comando = "select VALOR from pcparamfilial where nome like '%CONGELARESTOQUEINVENT%' and codfilial = '{0}'";
-            Retorno = BD.ExecutaComando(string.Format(Comando, codfilial));
+            Comando = "select VALOR from pcparamfilial where nome like '%CONGELARESTOQUEINVENT%' and codfilial = :codfilial";
+            Retorno = BD.ExecutaComando(Comando, new OracleParameter("codfilial", codfilial));
             if (Retorno.Rows.Count > 0)
             {
                 r["CONGELARESTOQUEINVENT"] = Retorno.Rows[0]["VALOR"].ToString();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Data;
+using Oracle.DataAccess.Client;
 using System.Diagnostics.CodeAnalysis;
 using System.Text;
 
@@ -174,11 +175,12 @@ namespace BrateVel
                 {
                     Uteis.Log("ProcessaInformacao", "INICIO - Validando parametro: " + parametro);
 
-                    DataTable dt = conn.ExecutaComando($"SELECT VALOR FROM PCPARAMFILIAL WHERE NOME = '{parametro}' AND CODFILIAL = '{codfilial}'");
+                    DataTable dt = conn.ExecutaComando("SELECT VALOR FROM PCPARAMFILIAL WHERE NOME = :parametro AND CODFILIAL = :codfilial", new OracleParameter("parametro", parametro), new OracleParameter("codfilial", codfilial));
 
                     Uteis.Log("ProcessaInformacao", "FIM    - Validando parametro: " + parametro);
 
-                    return dt.Rows[0]["VALOR"].ToString();
+                    // A branch without the parameter gets an empty value, which the caller replaces by its default.
+                    return dt.Rows.Count > 0 ? dt.Rows[0]["VALOR"].ToString() : "";
                 }
 
                 catch (Exception ex)
@@ -510,9 +512,9 @@ namespace BrateVel
 
                         numPesquisa = row["NUMPESQUISA"].ToString();
 
-                        comando = "update pccotac set situacao = 'DC' where numpesquisa = " + row["NUMPESQUISA"].ToString() + " and situacao = 'X'";
+                        comando = "update pccotac set situacao = 'DC' where numpesquisa = :numpesquisa and situacao = 'X'";
 
-                        conn.ExecutaComando(comando);
+                        conn.ExecutaComando(comando, new OracleParameter("numpesquisa", row["NUMPESQUISA"].ToString()));
 
                         count++;
 
@@ -545,15 +547,15 @@ namespace BrateVel
                                   from pccotac c, pccotai i, pccotap p
                                  where c.tipo in ('D')
                                    and nvl(c.situacao,' ') <> 'DC'
-                                   and c.codfilial = '{0}'
+                                   and c.codfilial = :codfilial
                                    and c.numpesquisa = i.numpesquisa
-                                   and c.codfuncgera = {1}
+                                   and c.codfuncgera = :matricula
                                    and c.codprod = i.codprod
                                    and i.codconcor = p.codconcor
                                    and i.numpesquisa = p.numpesquisa
                                    and p.codfunccad = i.codfunclanc";
 
-                    DataTable dt = conn.ExecutaComando(string.Format(comando, codfilial, matricula));
+                    DataTable dt = conn.ExecutaComando(comando, new OracleParameter("codfilial", codfilial), new OracleParameter("matricula", matricula));
 
 
                     comando = @"update pccotac c2
@@ -563,15 +565,15 @@ namespace BrateVel
                                   from pccotac c, pccotai i, pccotap p
                                  where c.tipo = 'D'
                                    and nvl(c.situacao,' ') <> 'DC'
-                                   and c.codfilial = '{0}'
+                                   and c.codfilial = :codfilial
                                    and c.numpesquisa = i.numpesquisa
-                                   and i.codfunclanc = {1}
+                                   and i.codfunclanc = :matricula
                                    and c.codprod = i.codprod
                                    and i.codconcor = p.codconcor
                                    and c.numpesquisa = p.numpesquisa
                                    and p.codfunccad = i.codfunclanc)";
 
-                    conn.ExecutaComando(string.Format(comando, codfilial, matricula));
+                    conn.ExecutaComando(comando, new OracleParameter("codfilial", codfilial), new OracleParameter("matricula", matricula));
 
 
 

@@ -80,9 +80,11 @@ namespace BrateVel
                 // The connection is closed even when no transaction was open.
                 FecharConexao();
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                throw new Exception("Erro ao Finalizar Transação!");
+                // A failed commit also closes the connection, and its error is kept as the inner one.
+                FecharConexao();
+                throw new Exception("Erro ao Finalizar Transação!", e);
                 //Exceção caso ocorra erro durante a execução dos comandos ou não exista comandos Transaction para efetivar
             }
         }
@@ -112,8 +114,8 @@ namespace BrateVel
         {
             get
             {
-                // This throws when no transaction has ever been started on this instance.
-                return transacao.Connection != null;
+                // False when no transaction was started, or the last one has ended.
+                return transacao != null && transacao.Connection != null;
             }
         }
 
@@ -125,6 +127,8 @@ namespace BrateVel
                 conexaoBD.Close();
                 conexaoBD = null;
             }
+            // The transaction ends with its connection, so later commands run on their own again.
+            transacao = null;
         }
 
         public DataTable ExecutaComando(string comando)
@@ -168,6 +172,7 @@ namespace BrateVel
                 }
                 command.Dispose();
                 conexao.Dispose();
+                FecharConexao();
                 throw ex;
             }
             finally
@@ -225,6 +230,7 @@ namespace BrateVel
                 }
                 command.Dispose();
                 conexao.Dispose();
+                FecharConexao();
                 throw ex;
             }
             finally
@@ -281,7 +287,8 @@ namespace BrateVel
         {
             if (conexaoBD == null) conexaoBD = GetConnection();
             OracleConnection conexao = conexaoBD;
-            if (conexao.State != ConnectionState.Open) conexao.Open();
+            // The connection is opened in the try below, after the values are converted, so a value
+            // that does not convert leaves no connection open.
             OracleCommand command = new OracleCommand(nomeProc, conexao);
             if (transacao != null) command.Transaction = transacao;
             command.CommandType = CommandType.StoredProcedure;
@@ -354,6 +361,7 @@ namespace BrateVel
                 }
                 command.Dispose();
                 conexao.Dispose();
+                FecharConexao();
                 throw ex;
             }
             finally

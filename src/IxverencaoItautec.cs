@@ -13,7 +13,7 @@ namespace BrateVel
         public RETURNCUSTOMER CONSULTACLIENTE(string CGCCLI, string EMPCONV, string CODEMPRESA, string CODFILIAL)
         {
             LimpaLog();
-            Log("Chamada webservice codfilial=" + CODFILIAL.ToString() + " cgccli=" + CGCCLI + " codempresa=" + CODEMPRESA + " empconv=" + EMPCONV.ToString());
+            Log("Chamada webservice codfilial=" + CODFILIAL + " cgccli=" + CGCCLI + " codempresa=" + CODEMPRESA + " empconv=" + EMPCONV);
             BancoDados bd = new BancoDados();
             string comando = string.Format("select * from pcclient where REGEXP_REPLACE(pcclient.cgcent, '[^[:alnum:]]') = '{0}'", (CGCCLI ?? "").Replace("'", "''"));
             string erro = "";
@@ -65,7 +65,10 @@ namespace BrateVel
                     CUSTOMER.BAIRRO = FormataTexto(TabelaClient.Rows[0]["BAIRROENT"].ToString(), 15);
                     CUSTOMER.MUNICIPIO = FormataTexto(TabelaClient.Rows[0]["MUNICENT"].ToString(), 20);
                     CUSTOMER.ESTADO = FormataTexto(TabelaClient.Rows[0]["ESTENT"].ToString(), 2);
-                    CUSTOMER.CEP = Convert.ToInt32(FormataTexto(TabelaClient.Rows[0]["CEPENT"].ToString().Replace(".", "").Replace("-", "").Replace("/", ""), 8));
+                    // An empty or non-numeric postal code is sent as 0.
+                    int cep;
+                    int.TryParse(FormataTexto(TabelaClient.Rows[0]["CEPENT"].ToString().Replace(".", "").Replace("-", "").Replace("/", ""), 8), out cep);
+                    CUSTOMER.CEP = cep;
                     if (TabelaClient.Rows[0]["TIPOFJ"].ToString() == "J")
                     {
                         CUSTOMER.INSCREST = FormataTexto(TabelaClient.Rows[0]["IEENT"].ToString().Replace(".", "").Replace("-", "").Replace("/", ""), 14);

@@ -83,7 +83,7 @@ namespace BrateVel
                                         END qtminimaatacado,
                                         nvl(M.EMBALAGEM, pcembalagem.embalagem) EMBALAGEMCX,
                                         CASE WHEN paramfilial.obtercomovarchar2('FIL_PRECOPOREMBALAGEM', PCEMBALAGEM.CODFILIAL) = 'S' THEN
-                                            nvl(pcembalagem.qtminimaatacado, 0)
+                                            nvl(M.qtminimaatacado, 0)
                                         ELSE
                                             nvl(pr.qtminimaatacado, 0)
                                         END  QTMINATACCX,
@@ -321,6 +321,7 @@ namespace BrateVel
                                    AND PCEST.CODPROD = PCEMBALAGEM.CODPROD
                                    AND PCFORNEC.CODFORNEC = PCPRODUT.CODFORNEC
                                    AND PCPRODUT.CODPROD = PCPRODFILIAL.CODPROD
+                                   AND PCPRODFILIAL.CODFILIAL = PCEMBALAGEM.CODFILIAL
                                    AND M.CODFILIAL = PCEMBALAGEM.CODFILIAL
                                    AND M.CODAUXILIAR =
                                        (SELECT MAX(CODAUXILIAR)

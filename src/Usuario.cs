@@ -18,7 +18,7 @@ namespace BrateVel
                                       e.codfilial
                                  from pcempr e
                                 where decrypt(e.senhabd, e.usuariobd) = '{0}'
-                                  and upper(e.usuariobd) = '{1}'
+                                  and upper(e.usuariobd) = upper('{1}')
                                   and e.dt_exclusao is null";
 
             comando = string.Format(comando, (senha ?? "").Replace("'", "''"), (usuario ?? "").Replace("'", "''"));
@@ -61,7 +61,7 @@ namespace BrateVel
                                               and a.codrotina = r.codrotina
                                               and a.codusuario in (select e.matricula
                                                                      from pcempr e
-                                                                    where e.codperfil = 9)),'N') acesso,
+                                                                    where e.codperfil = 9)),'Nao') acesso,
                                       'Nao' senha,
                                       r.conexao,
                                       {0} matricula,

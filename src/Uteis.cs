@@ -20,7 +20,7 @@ namespace BrateVel
             try
             {
                 System.Globalization.CultureInfo cultura = new System.Globalization.CultureInfo("pt-BR");
-                string eDataHora = System.DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss", cultura) + " #> ";
+                string eDataHora = System.DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss", cultura) + " #> ";
 
                 string arq = "";
                 string eData = System.DateTime.Now.ToString("dd-MM-yyyy", cultura);

@@ -37,6 +37,17 @@ namespace BrateVel.Tests
         }
 
         [Fact]
+        public void ClienteSemCepEEncontrado()
+        {
+            S.Inserir("pcclient", new { codcli = 3, cgcent = "111.222.333-44", cliente = "SEM CEP", tipofj = "F", bloqueio = "N" });
+
+            var r = Consulta("11122233344");
+
+            Assert.Equal(0, r.RETORNO.CODIGO);
+            Assert.Equal("SEM CEP:0", r.CUSTOMER.NOME + ":" + r.CUSTOMER.CEP);
+        }
+
+        [Fact]
         public void ClienteDeEmpresaConveniadaTemLimiteDoPeriodo()
         {
             S.Inserir("pcclient", new { codcli = 2, cgcent = "987.654.321-00", cliente = "FUNCIONARIO", cepent = "1000-000", tipofj = "F", ieent = "ISENTO", empresaconveniada = "S", bloqueio = "S" });

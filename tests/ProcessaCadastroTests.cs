@@ -75,6 +75,17 @@ namespace BrateVel.Tests
         }
 
         [Fact]
+        public void PreDevolucoesSimultaneasTomamNumerosDiferentes()
+        {
+            Func<int, Dados> predev = codfornec => new Dados { Nome = "PreDevAvaria", CodFilial = "1", Matricula = "10", Tabela = Tabela("codfornec,codprod,qtpredev", new object[] { codfornec, 100, 1 }) };
+
+            Assert.All(AoMesmoTempo("pcdevavariac", predev(5), predev(7)), r => Assert.Equal("OK", r.Retorno));
+
+            Assert.Equal(new[] { "1", "2" }, Linhas(S.Consulta("select numtransvenda from pcdevavariac")));
+            Assert.Equal(new[] { "1:1", "2:1" }, Pares(S.Consulta("select numtransvenda, numseq from pcdevavariai"), "numtransvenda", "numseq"));
+        }
+
+        [Fact]
         public void AvariaBloqueiaOEstoqueDisponivel()
         {
             S.Inserir("pcest", new { codprod = 100, codfilial = "1", qtestger = 50, qtreserv = 5, qtbloqueada = 5 });

@@ -54,6 +54,15 @@ namespace BrateVel.Tests
         }
 
         [Fact]
+        public void FilialSemParametrosUsaARegiaoPadrao()
+        {
+            Assert.Equal("9003", Processa("Cotacao", Tabela("NUMPESQUISA,CODAUXILIAR,CODCONCOR,PUNIT,PUNITATAC", new object[] { 9003, 7890, 3, "4", "3" }), filial: "3").Retorno);
+            AguardarConclusao("9003");
+            Assert.Equal("Concluido", Situacao("9003"));
+            Assert.Equal(new[] { "9003:3:1" }, Linhas(S.Consulta("select numpesquisa, codfilial, numregiao from pccota")));
+        }
+
+        [Fact]
         public void AtualizaSituacaoDasPesquisasBaixadas()
         {
             S.Inserir("pccotac", new { numpesquisa = 9101, codprod = 100, situacao = "X" });

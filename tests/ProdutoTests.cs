@@ -26,6 +26,7 @@ namespace BrateVel.Tests
         [Fact]
         public void ProdutoPorCodigoOuCodigoDeBarras()
         {
+            S.Inserir("pcprodfilial", new { codprod = 100, codfilial = "2", qtminimaatacado = 20, foralinha = "N", revenda = "S" });
             var t = Recupera("Produto", codigo: "7891").Tabela;
             Assert.Equal("PRODUTO", t.TableName);
             Assert.Equal(new[] { "7891:55" }, Pares(t, "CODAUXILIAR", "PVENDA"));
@@ -64,10 +65,13 @@ namespace BrateVel.Tests
         [Fact]
         public void PrecosAuxiliares()
         {
+            S.Inserir("pcparamfilial", new { nome = "FIL_PRECOPOREMBALAGEM", valor = "S", codfilial = "1" });
+            S.Executar("update pcembalagem set qtminimaatacado = qtunit * 2");
             var t = Recupera("PrecoAux", codigo2: "1").Tabela;
             Assert.Equal("PRECOAUX", t.TableName);
             Assert.Equal(new[] { "7890:5", "7891:55" }, Pares(t, "CODAUXILIAR", "PVENDA"));
             Assert.Equal(new[] { "7891:55", "7891:55" }, Pares(t, "CODAUXILIARCX", "PVENDACX"));
+            Assert.Equal(new[] { "7890:24", "7891:24" }, Pares(t, "CODAUXILIAR", "QTMINATACCX"));
 
             var codigo = Recupera("PrecoAux", codigo: "7890").Tabela;
             Assert.Equal("PRECOAUX", codigo.TableName);

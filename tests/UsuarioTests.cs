@@ -15,6 +15,7 @@ namespace BrateVel.Tests
         public void ValidaUsuarioESenha()
         {
             Assert.Equal("10#JOAO#1", Recupera("Usuario", codigo: "segredo", matricula: "JOAO").Retorno);
+            Assert.Equal("10#JOAO#1", Recupera("Usuario", codigo: "segredo", matricula: "Joao").Retorno);
             Assert.Equal("", Recupera("Usuario", codigo: "errada", matricula: "JOAO").Retorno);
             Assert.Equal("", Recupera("Usuario", codigo: "x", matricula: "EX").Retorno);
         }
