@@ -116,14 +116,16 @@ namespace BrateVel
                         DataTable dt = new DataTable();
                         dt = conn.ExecutaComando($"SELECT COUNT(1) CONT FROM PCCOTA WHERE NUMPESQUISA = {pesquisa.numPesquisa} AND CODPROD = {embalagem.codProd} AND CODCONC = {pesquisa.codConcor}");
 
+                        List<OracleParameter> parametros = new List<OracleParameter> { new OracleParameter("matricula", matricula) };
                         //Se o registro ainda não existe na tabela PCCOTA
                         if (Convert.ToInt32(dt.Rows[0]["CONT"]) == 0)
 
                         {
                             Uteis.Log("ProcessaInformacao", "Insere PCCOTA...");
+                            parametros.Add(new OracleParameter("codfilial", codfilial));
                             _comando = @"INSERT INTO PCCOTA 
                                      (CODCOTACAO, NUMPESQUISA, CODCONC, CODPROD, PUNIT, PUNITATAC, CODUSUR, DATA, DATADOC, CODFILIAL, NUMREGIAO, CODPLPAG) 
-                                     VALUES(DFSEQ_PCCOTA.NEXTVAL, {0}, {1}, {2}, {3}, {4}, {5}, trunc(sysdate), trunc(sysdate), {6}, {7}, 1)";
+                                     VALUES(DFSEQ_PCCOTA.NEXTVAL, {0}, {1}, {2}, {3}, {4}, :matricula, trunc(sysdate), trunc(sysdate), :codfilial, {7}, 1)";
                         }
                         else
                         {
@@ -132,7 +134,7 @@ namespace BrateVel
                             _comando = @"UPDATE PCCOTA SET 
                                                        PUNIT =  {3},
                                                        DATA = SYSDATE,
-                                                       CODUSUR = '{5}',
+                                                       CODUSUR = :matricula,
                                                        PUNITATAC =  {4}
                                                    WHERE NUMPESQUISA = '{0}'
                                                    AND CODCONC = {1}
@@ -151,7 +153,7 @@ namespace BrateVel
                             _comando = string.Format(_comando, pesquisa.numPesquisa, pesquisa.codConcor, embalagem.codProd, pesquisa.punit.ToString().Replace(",", ".").Replace("..", "."), string.IsNullOrEmpty(argumento) ? "NULL" : argumento, matricula, codfilial, string.IsNullOrEmpty(regiaoPadraoVarejo) ? "1" : regiaoPadraoVarejo);
 
                             Uteis.Log("ProcessaInformacao", "comando= " + _comando);
-                            conn.ExecutaComando(_comando);
+                            conn.ExecutaComando(_comando, parametros.ToArray());
                             Uteis.Log("ProcessaInformacao", "FIM    - Atualizando PCCOTA");
 
                         }
@@ -212,7 +214,7 @@ namespace BrateVel
 
                         //inserir na tabela PCCOTAI                            
                         string _comando = @"INSERT INTO PCCOTAI(NUMPESQUISA, CODCONCOR, CODPROD, PUNIT, DATALANC, CODFUNCLANC, DESCRICAO, CODAUXILIAR, CODFILIAL, PUNITATAC) 
-                                                 VALUES({0},{1},{2},{3},TRUNC(SYSDATE),{4},'{5}',{6},{7},{8})";
+                                                 VALUES({0},{1},{2},{3},TRUNC(SYSDATE),:matricula,'{5}',{6},:codfilial,{8})";
                         if (pesquisa.punit > 0)
                         {
                             string argumento = pesquisa.punitAtac.ToString().Replace(",", ".").Replace("..", ".");
@@ -235,7 +237,7 @@ namespace BrateVel
                                                    );
                             Uteis.Log("ProcessaInformacao", "comando= " + _comando);
 
-                            conn.ExecutaComando(_comando);
+                            conn.ExecutaComando(_comando, new OracleParameter("matricula", matricula), new OracleParameter("codfilial", codfilial));
 
                         }
 
@@ -246,7 +248,7 @@ namespace BrateVel
                         Uteis.Log("ProcessaInformacao", "INICIO - Atualizando PCCOTAI");
                         string _comandoUpdate = @"UPDATE PCCOTAI SET PUNIT =  {3}, 
                                              DATALANC = SYSDATE,
-                                             CODFUNCLANC = {4},
+                                             CODFUNCLANC = :matricula,
                                              PUNITATAC =  {5}
                                        WHERE NUMPESQUISA = {0}
                                           AND CODCONCOR = '{1}'
@@ -273,7 +275,7 @@ namespace BrateVel
                                                        );
                             Uteis.Log("ProcessaInformacao", "comando UPDATE= " + _comandoUpdate);
 
-                            conn.ExecutaComando(_comandoUpdate);
+                            conn.ExecutaComando(_comandoUpdate, new OracleParameter("matricula", matricula));
                             Uteis.Log("ProcessaInformacao", "Executou o comando...");
                             Uteis.Log("ProcessaInformacao", "FIM   - Atualizando PCCOTAI");
 
@@ -318,10 +320,10 @@ namespace BrateVel
                                                  VALUES({0},
                                                         {1},
                                                         TRUNC(SYSDATE),
-                                                        '{2}',
+                                                        :codfilial,
                                                         '{3}',
                                                         '{4}',
-                                                        {5},
+                                                        :matricula,
                                                         'PESQUISA COLETOR ' || {0},
                                                         {6},
                                                         'A')";
@@ -337,7 +339,7 @@ namespace BrateVel
                                                        pesquisa.codAuxiliar);
                         Uteis.Log("ProcessaInformacao", "comando = " + _comando);
 
-                        conn.ExecutaComando(_comando);
+                        conn.ExecutaComando(_comando, new OracleParameter("codfilial", codfilial), new OracleParameter("matricula", matricula));
 
                     }
 
@@ -470,12 +472,12 @@ namespace BrateVel
                     if (Convert.ToInt32(dt.Rows[0]["CONT"]) == 0)
                     {
                         //inserir na tabela PCCOTAP
-                        string _comando = @"INSERT INTO PCCOTAP (NUMPESQUISA, CODCONCOR, DTCADASTRO, CODFUNCCAD) VALUES ({0}, {1}, SYSDATE, {2})";
+                        string _comando = @"INSERT INTO PCCOTAP (NUMPESQUISA, CODCONCOR, DTCADASTRO, CODFUNCCAD) VALUES ({0}, {1}, SYSDATE, :matricula)";
 
-                        _comando = string.Format(_comando, pesquisa.numPesquisa, pesquisa.codConcor, matricula);
+                        _comando = string.Format(_comando, pesquisa.numPesquisa, pesquisa.codConcor);
                         Uteis.Log("ProcessaInformacao", "comando= " + _comando);
 
-                        conn.ExecutaComando(_comando);
+                        conn.ExecutaComando(_comando, new OracleParameter("matricula", matricula));
 
                     }
                     else
