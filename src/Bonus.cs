@@ -167,11 +167,7 @@ namespace BrateVel
                                                  dtvalidade = TO_DATE (:dtvalidade, 'DD/MM/YYYY')
                                          WHERE   numbonus = :numbonus AND codprod = :codprod";
                     }
-                           Uteis.Log("ProcessaBonus", string.Format(Comando, dr["QTENTCX"].ToString().Replace(',', '.'),
-                                                                             dr["QTENTUN"].ToString().Replace(',', '.'),
-                                                                             dr["dtvalidade"].ToString(),
-                                                                             dr["numbonus"].ToString(),
-                                                                             dr["codprod"].ToString()));
+                           Uteis.Log("ProcessaBonus", Comando + " - " + dr["numbonus"].ToString() + " - " + dr["codprod"].ToString());
                     BD.ExecutaComando(Comando, new OracleParameter("qtentcx", Convert.ToDecimal(dr["QTENTCX"].ToString().Replace(',', '.'), CultureInfo.InvariantCulture)),
                                                new OracleParameter("qtentun", Convert.ToDecimal(dr["QTENTUN"].ToString().Replace(',', '.'), CultureInfo.InvariantCulture)),
                                                new OracleParameter("dtvalidade", dr["dtvalidade"].ToString()),
@@ -186,7 +182,7 @@ namespace BrateVel
                     else
                         Comando = "update pcbonusi set qtentrada = nvl(qtentrada,0) + :qtentrada, dtvalidade = to_date(:dtvalidade,'DD/MM/YYYY') where numbonus = :numbonus and codprod = :codprod";
 
-                    Uteis.Log("ProcessaBonus", string.Format(Comando, dr["qtentrada"].ToString().Replace(',', '.'),dr["dtvalidade"].ToString(),dr["numbonus"].ToString(),dr["codprod"].ToString()));
+                    Uteis.Log("ProcessaBonus", Comando + " - " + dr["numbonus"].ToString() + " - " + dr["codprod"].ToString());
                     BD.ExecutaComando(Comando, new OracleParameter("qtentrada", Convert.ToDecimal(dr["qtentrada"].ToString().Replace(',', '.'), CultureInfo.InvariantCulture)),
                                                new OracleParameter("dtvalidade", dr["dtvalidade"].ToString()),
                                                new OracleParameter("numbonus", dr["numbonus"].ToString()),

@@ -147,7 +147,7 @@ namespace BrateVel
                 }
                 BD.ExecutaComando(Comando, parametros.ToArray());
                 qt++;
-                Uteis.Log("ProcessaBonusPreEntrada",string.Format(Comando, dr["qtentrada"].ToString(), matricula, dr["numbonus"].ToString(), dr["codprod"].ToString(), dr["dtfimconf"].ToString()));
+                Uteis.Log("ProcessaBonusPreEntrada", Comando + " - " + dr["numbonus"].ToString() + " - " + dr["codprod"].ToString());
             }
             Retorno = Retorno + " " + qt.ToString() + " itens processados.";
             return Retorno;

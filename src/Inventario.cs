@@ -744,20 +744,7 @@ namespace BrateVel
                     {
                         qtd_avaria = "0";
                     }
-                    Uteis.Log("Inserido", string.Format(comando,
-                        numinvent,
-                        codfilial,
-                        matricula,
-                        dtEstoque.Rows[0]["qtestger"].ToString().Replace(",", "."),
-                        dr["CODPROD"].ToString(),
-                        seq.ToString(),
-                        dr["QT"].ToString().Trim(),
-                        dr["NOME"].ToString(),
-                        qtd_avaria,
-                        AlterouContagem,
-                        dtEstoque.Rows[0]["qtestger"].ToString().Replace(",", ".") == "" ? "0" : dtEstoque.Rows[0]["qtestger"].ToString().Replace(",", "."),
-                        dtEstoque.Rows[0]["qtreserv"].ToString().Replace(",", ".") == "" ? "0" : dtEstoque.Rows[0]["qtreserv"].ToString().Replace(",", "."),
-                        dtEstoque.Rows[0]["qtindeniz"].ToString().Replace(",", ".") == "" ? "0" : dtEstoque.Rows[0]["qtindeniz"].ToString().Replace(",", ".")));
+                    Uteis.Log("Inserido", comando + " - " + numinvent + " - " + dr["CODPROD"].ToString());
                     bd.ExecutaComando(comando,
                         new OracleParameter("numinvent", numinvent),
                         new OracleParameter("codfilial", codfilial),
