@@ -678,7 +678,7 @@ namespace BrateVel
                 {
                     Uteis.Log("ProcessaInformacao", "Processando pré-devolução de avaria...");
                     var PreDevAvaria = new PreDevAvaria();
-                    lock (PreDevAvaria.TravaNumero) result.Retorno = PreDevAvaria.ProcessaPreDevAvaria(dados.CodFilial, dados.Matricula, dados.Tabela);
+                    result.Retorno = PreDevAvaria.ProcessaPreDevAvaria(dados.CodFilial, dados.Matricula, dados.Tabela);
                 }
 
                 else if (dados.Nome == "AbastecimentoProduto")

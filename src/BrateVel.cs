@@ -59,10 +59,10 @@ namespace BrateVel
     public class PreDevAvaria
     {
         /// <summary>
-        /// Held by the service around ProcessaPreDevAvaria, so that two calls at once never read
-        /// the same MAX+1 number before either has committed its headers.
+        /// Held while ProcessaPreDevAvaria runs, so that two calls at once never read the same
+        /// MAX+1 number before either has committed its headers.
         /// </summary>
-        public static readonly object TravaNumero = new object();
+        private static readonly object TravaNumero = new object();
 
         public DataTable RecuperaPreDevAvaria(string codfilial)
         {
@@ -164,6 +164,8 @@ namespace BrateVel
         {
             Uteis.Log("ProcessaPreDevAvaria", "Processando pré-devolução de avaria. Filial=" + codfilial);
 
+            // The whole if/else below runs under the lock, up to its return or exception.
+            lock (TravaNumero)
             if (dt.Rows.Count > 0)
             {
                 BancoDados bd = new BancoDados();
