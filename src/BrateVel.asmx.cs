@@ -596,7 +596,7 @@ namespace BrateVel
 
                         foreach (string NumPesquisa in dados.Retorno.Split(','))
                         {
-                            Indetificao id = ListaStatusProcessamento.ListaProcessamento[NumPesquisa];
+                            Identificacao id = ListaStatusProcessamento.ListaProcessamento[NumPesquisa];
 
                             Uteis.Log("ProcessaInformacao", "Validando Status: " + id.Status + "Identificação: " + id.ID);
 
@@ -619,7 +619,7 @@ namespace BrateVel
                         string valorRetorno = null;
                         foreach (DataRow row in dados.Tabela.Rows)
                         {
-                            Indetificao id = new Indetificao();
+                            Identificacao id = new Identificacao();
 
                             if (ListaStatusProcessamento.ListaProcessamento.Count > 0)
                             {
@@ -631,7 +631,7 @@ namespace BrateVel
 
                             if (id.ID == null)
                             {
-                                id = new Indetificao();
+                                id = new Identificacao();
 
                                 id.Status = "Processando";
                                 id.ID = row["NUMPESQUISA"].ToString();

@@ -74,10 +74,10 @@ namespace BrateVel
                         count++;
                     }
 
-                    foreach (string ss in ListaNumPesquisa)
+                    foreach (string numPesquisa in ListaNumPesquisa)
                     {
-                        Indetificao i1 = (Indetificao)ListaStatusProcessamento.ListaProcessamento[ss];
-                        i1.Status = "Concluido";
+                        Identificacao id = ListaStatusProcessamento.ListaProcessamento[numPesquisa];
+                        id.Status = "Concluido";
                     }
 
                     Uteis.Log("ProcessaInformacao", "## Processamento da cotação realizado com sucesso! ##");
@@ -86,10 +86,10 @@ namespace BrateVel
                 }
                 catch (Exception err)
                 {
-                    foreach (string ss in ListaNumPesquisa)
+                    foreach (string numPesquisa in ListaNumPesquisa)
                     {
-                        Indetificao i1 = (Indetificao)ListaStatusProcessamento.ListaProcessamento[ss];
-                        i1.Status = "Erro";
+                        Identificacao id = ListaStatusProcessamento.ListaProcessamento[numPesquisa];
+                        id.Status = "Erro";
                     }
 
                     Uteis.Log("ProcessaInformacao", $"Erro no metodo ProcessaCotacao - {err.Message}");

@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 
 namespace BrateVel
 {
-    public class Indetificao
+    public class Identificacao
     {
         public string ID { get; set; }
         public string Status { get; set; }
