@@ -226,10 +226,9 @@ namespace BrateVel
                     // The parameter is read again from the database for every row.
                     if (USALOCALARMAZENAGEM())
                     {
-                        DataTable codImp = new DataTable();
                         // If the location has no row in PCLOCALARMAZENAGEM, CODIMP stays null; the
                         // inserts below then send "0".
-                        codImp = ConsultarCodImpressora(codfilial, Convert.ToInt32(dr["CODLOCALARMAZENAGEM"].ToString()));
+                        DataTable codImp = ConsultarCodImpressora(codfilial, Convert.ToInt32(dr["CODLOCALARMAZENAGEM"].ToString()));
 
                         if (codImp.Rows.Count > 0)
                         {
@@ -256,18 +255,17 @@ namespace BrateVel
                         // The next code is MAX+1 read at this moment, under TravaCodigo, so no other
                         // call reads it before this request is inserted. Every change of location
                         // reads it again; this works because the previous request is inserted by then.
-                        codmovloja = Convert.ToInt32(bd.ExecutaComando(String.Format("SELECT NVL(MAX (codmovloja),0) + 1 codmovloja from pcmovloja")).Rows[0]["codmovloja"].ToString());
+                        codmovloja = Convert.ToInt32(bd.ExecutaComando("SELECT NVL(MAX (codmovloja),0) + 1 codmovloja from pcmovloja").Rows[0]["codmovloja"].ToString());
                         Uteis.Log("ProcessaAbastecimentoProduto", codmovloja.ToString());
                     }
                     else if (dt.Rows[i]["CODLOCALARMAZENAGEM"].ToString() != dt.Rows[i - 1]["CODLOCALARMAZENAGEM"].ToString())
                     {
-                        codmovloja = Convert.ToInt32(bd.ExecutaComando(String.Format("SELECT NVL(MAX (codmovloja),0) + 1 codmovloja from pcmovloja")).Rows[0]["codmovloja"].ToString());
+                        codmovloja = Convert.ToInt32(bd.ExecutaComando("SELECT NVL(MAX (codmovloja),0) + 1 codmovloja from pcmovloja").Rows[0]["codmovloja"].ToString());
                     }
 
-                    DataTable codAux = new DataTable();
                     
                     Produto prod = new Produto();
-                    codAux = prod.ConsultaProdutoCodigo(codfilial, dt.Rows[i]["CODPROD"].ToString());
+                    DataTable codAux = prod.ConsultaProdutoCodigo(codfilial, dt.Rows[i]["CODPROD"].ToString());
                     // Rows[0] assumes the product exists in this branch; if it does not, an
                     // exception is thrown and the whole call fails.
                     codauxiliar = codAux.Rows[0]["CODAUXILIAR"].ToString();
@@ -323,10 +321,10 @@ namespace BrateVel
                                       new OracleParameter("qtd", dt.Rows[i]["QTD"].ToString()),
                                       new OracleParameter("matricula", matricula));
 
-                    log += String.Format(" CODPROD: " + dt.Rows[i]["CODPROD"].ToString() + " CODAUXILIAR: " + codauxiliar + " QUANTIDADE: " + dt.Rows[i]["QTD"].ToString() + System.Environment.NewLine) + "  ";
+                    log += " CODPROD: " + dt.Rows[i]["CODPROD"].ToString() + " CODAUXILIAR: " + codauxiliar + " QUANTIDADE: " + dt.Rows[i]["QTD"].ToString() + System.Environment.NewLine + "  ";
                 }
 
-                Uteis.Log("Quantidade de Itens Inseridos", String.Format(log));
+                Uteis.Log("Quantidade de Itens Inseridos", log);
 
 
             }
@@ -376,15 +374,14 @@ namespace BrateVel
             // The flag is always read for branch '99', whatever branch the caller uses; a missing
             // value counts as 'N'.
             string sql = @"select nome, nvl(valor, 'N') valor, codfilial from pcparamfilial where nome = 'USALOCALARMAZENAGEM' and codfilial = '99'";
-            DataTable dtRetorno = bd.ExecutaComando(String.Format(sql));
+            DataTable dtRetorno = bd.ExecutaComando(sql);
             dtRetorno.TableName = "USALOCALARMAZENAGEM";
             return dtRetorno;
         }
 
         public bool USALOCALARMAZENAGEM()
         {
-            DataTable dt = new DataTable();
-            dt = ConsultarParametroUsaLocalAbastecimentro();
+            DataTable dt = ConsultarParametroUsaLocalAbastecimentro();
 
             // Returns true only for exactly "S"; no row or any other value gives false.
             if (dt.Rows.Count > 0 && dt.Rows[0]["VALOR"].ToString() == "S")

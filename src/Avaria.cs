@@ -25,8 +25,7 @@ namespace BrateVel
                 string matriculaSql = Literal(matricula);
 
                 string sql = @"select pkg_Estoque.estoque_disponivel({0}, '{1}', '', SYSDATE) ESTOQUE from dual";
-                DataTable dtEstoque = new DataTable();
-                dtEstoque = banco.ExecutaComando(String.Format(sql, codprodSql, filialSql));
+                DataTable dtEstoque = banco.ExecutaComando(String.Format(sql, codprodSql, filialSql));
 
                 System.Globalization.NumberFormatInfo format = new System.Globalization.NumberFormatInfo();
                 format.NumberDecimalSeparator = ",";
@@ -70,7 +69,6 @@ namespace BrateVel
                                                         , qtAvariaSql
                                                         , matriculaSql
                                                         , qtAvariaSql
-                                                        , filialSql
                                                         ));
 
 
@@ -82,7 +80,6 @@ namespace BrateVel
                                                         , qtAvariaSql
                                                         , matriculaSql
                                                         , qtAvariaSql
-                                                        , filialSql
                                                         ));
                 qtdInseridos++;
             }

@@ -105,7 +105,7 @@ namespace BrateVel
 
                 if (dados.Nome == "AcessoUsuario")
                 {
-                    if (!String.IsNullOrEmpty(dados.Codigo) && dados.Codigo.ToString() == "Todos")
+                    if (!String.IsNullOrEmpty(dados.Codigo) && dados.Codigo == "Todos")
                     {
                         Uteis.Log("RecuperaInformacao", "Recuperando controle de acesso de todos usuários...");
                         var Usuario = new Usuario();
@@ -509,13 +509,6 @@ namespace BrateVel
             catch (Exception ex)
             {
                 string messageBack = ex.Message + Environment.NewLine + ex.StackTrace;
-                int linhaErro = 0;
-                var trace = new System.Diagnostics.StackTrace(ex, true);
-                if (trace != null)
-                {
-                    var frame = trace.GetFrame(trace.FrameCount - 1);
-                    if (frame != null) linhaErro = frame.GetFileLineNumber();
-                }
                 var sExMsg = ex == null ? string.Empty : ex.ToString();
                 Uteis.Log("ProcessaInformacao", String.Format("ex {0} {1}", sExMsg, Environment.NewLine));
                 Uteis.Log("RecuperaInformacao", "Erro ao processar!");

@@ -113,7 +113,6 @@ namespace BrateVel
 
             string sql = @"select codfornec,  regexp_replace(fornecedor, '( *[[:punct:]])', '') fornecedor from pcfornec where pcfornec.dtexclusao is null
                              order by pcfornec.fornecedor";
-            sql = string.Format(sql, codfilial);
 
             Uteis.Log("RecuperaPreDevAvariaFornec", "Comando = " + sql);
 

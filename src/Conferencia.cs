@@ -8,7 +8,6 @@ namespace BrateVel
     {
         public DataTable RecuperaPedidos(string matricula)
         {
-            DataTable dt = new DataTable();
             BancoDados BD = new BancoDados();
             string Comando = @" select c.numped, 
                                        decode(c.numcar, 0, '', to_char(c.numcar)) numcar,
@@ -22,7 +21,7 @@ namespace BrateVel
                                     and nvl(i.qt,0) > 0
                                    and c.numped = i.numped";
 
-            dt = BD.ExecutaComando(Comando, new OracleParameter("matricula", matricula));
+            DataTable dt = BD.ExecutaComando(Comando, new OracleParameter("matricula", matricula));
 
             foreach (System.Data.DataRow dr in dt.Rows)
             {
@@ -37,7 +36,6 @@ namespace BrateVel
 
         public DataTable RecuperaPedidosCab(string matricula)
         {
-            DataTable dt = new DataTable();
             BancoDados BD = new BancoDados();
             string Comando = @" select distinct c.numped, 
                                        decode(c.numcar, 0, '', to_char(c.numcar)) numcar
@@ -48,7 +46,7 @@ namespace BrateVel
                                     and nvl(i.qt,0) > 0
                                    and c.numped = i.numped";
 
-            dt = BD.ExecutaComando(Comando, new OracleParameter("matricula", matricula));
+            DataTable dt = BD.ExecutaComando(Comando, new OracleParameter("matricula", matricula));
 
             dt.TableName = "PEDIDOSCAB";
             return dt;
@@ -56,7 +54,6 @@ namespace BrateVel
 
         public DataTable RecuperaPedidosProdPed(string matricula, string codigo, string numped)
         {
-            DataTable dt = new DataTable();
             BancoDados BD = new BancoDados();
             string Comando = @" select i.codprod, i.codauxiliar, i.qt, p.descricao produto, e.embalagem
                                   from pcpedc c, pcpedi i, pcprodut p, pcembalagem e
@@ -82,7 +79,7 @@ namespace BrateVel
                 parametros.Add(new OracleParameter("numped", numped));
             }
 
-            dt = BD.ExecutaComando(Comando, parametros.ToArray());
+            DataTable dt = BD.ExecutaComando(Comando, parametros.ToArray());
 
             if (dt.Rows.Count == 0)
             {
@@ -117,7 +114,6 @@ namespace BrateVel
 
         public DataTable RecuperaPedidosProdCar(string matricula, string codigo, string numcar)
         {
-            DataTable dt = new DataTable();
             BancoDados BD = new BancoDados();
             string Comando = @" select i.codprod, i.codauxiliar, i.qt, p.descricao produto, e.embalagem
                                   from pcpedc c, pcpedi i, pcprodut p, pcembalagem e
@@ -143,7 +139,7 @@ namespace BrateVel
                 parametros.Add(new OracleParameter("numcar", numcar));
             }
 
-            dt = BD.ExecutaComando(Comando, parametros.ToArray());
+            DataTable dt = BD.ExecutaComando(Comando, parametros.ToArray());
 
             if (dt.Rows.Count == 0)
             {

@@ -20,7 +20,6 @@ namespace BrateVel
             
             BancoDados conn = new BancoDados();
             string retorno = "";
-            string comando = "";
             private int count = 0;
             public List<PESQUISA> ListaPesquisa = new List<PESQUISA>();
             public List<string> ListaNumPesquisa = new List<string>();
@@ -113,8 +112,7 @@ namespace BrateVel
                     if (!tipoPrecificacao.Equals("P"))
                     {
                         Uteis.Log("ProcessaInformacao", "TIPO DE PRECIFICAÇÃO : " + tipoPrecificacao);
-                        DataTable dt = new DataTable();
-                        dt = conn.ExecutaComando($"SELECT COUNT(1) CONT FROM PCCOTA WHERE NUMPESQUISA = {pesquisa.numPesquisa} AND CODPROD = {embalagem.codProd} AND CODCONC = {pesquisa.codConcor}");
+                        DataTable dt = conn.ExecutaComando($"SELECT COUNT(1) CONT FROM PCCOTA WHERE NUMPESQUISA = {pesquisa.numPesquisa} AND CODPROD = {embalagem.codProd} AND CODCONC = {pesquisa.codConcor}");
 
                         List<OracleParameter> parametros = new List<OracleParameter> { new OracleParameter("matricula", matricula) };
                         //Se o registro ainda não existe na tabela PCCOTA
@@ -202,9 +200,8 @@ namespace BrateVel
                 {
                     Uteis.Log("ProcessaInformacao", "INICIO - INSERINDO TABELA PCCOTAI");
 
-                    DataTable dt = new DataTable();
                     string comandoBuscaItens = $"SELECT COUNT(1) CONT FROM PCCOTAI WHERE NUMPESQUISA = {pesquisa.numPesquisa} AND CODPROD = {embalagem.codProd} AND CODCONCOR = {pesquisa.codConcor}";
-                    dt = conn.ExecutaComando(comandoBuscaItens);
+                    DataTable dt = conn.ExecutaComando(comandoBuscaItens);
 
                     //Se o registro ainda não existe na tabela PCCOTAI
                     if (Convert.ToInt32(dt.Rows[0]["CONT"]) == 0)
@@ -230,7 +227,7 @@ namespace BrateVel
                                                    embalagem.codProd,
                                                    pesquisa.punit.ToString().Replace(",", ".").Replace("..", "."),
                                                    matricula,
-                                                   embalagem.descricao.ToString().Replace("'", ""),
+                                                   embalagem.descricao.Replace("'", ""),
                                                    pesquisa.codAuxiliar,
                                                    codfilial,
                                                    string.IsNullOrEmpty(argumento) ? "NULL" : argumento
@@ -299,9 +296,8 @@ namespace BrateVel
                 try
                 {
                     Uteis.Log("ProcessaInformacao", "INICIO - INSERINDO TABELA PCCOTAC");
-                    DataTable dt = new DataTable();
                     Uteis.Log("ProcessaInformacao", $"numpesquisa: {pesquisa.numPesquisa} , codprod: {embalagem.codProd}");
-                    dt = conn.ExecutaComando($"SELECT COUNT(1) CONT FROM PCCOTAC WHERE NUMPESQUISA = {pesquisa.numPesquisa} AND CODPROD = {embalagem.codProd}");
+                    DataTable dt = conn.ExecutaComando($"SELECT COUNT(1) CONT FROM PCCOTAC WHERE NUMPESQUISA = {pesquisa.numPesquisa} AND CODPROD = {embalagem.codProd}");
 
                     //Se o registro ainda não existe na tabela PCCOTAC
                     if (Convert.ToInt32(dt.Rows[0]["CONT"]) == 0)
@@ -464,9 +460,8 @@ namespace BrateVel
                 {
                     Uteis.Log("ProcessaInformacao", "INICIO - Inserindo tabela PCCOTAP (Fornecedores)");
 
-                    DataTable dt = new DataTable();
                     string comando = @"SELECT COUNT(1) CONT FROM PCCOTAP WHERE NUMPESQUISA = {0} AND CODCONCOR = {1}";
-                    dt = conn.ExecutaComando(string.Format(comando, pesquisa.numPesquisa, pesquisa.codConcor));
+                    DataTable dt = conn.ExecutaComando(string.Format(comando, pesquisa.numPesquisa, pesquisa.codConcor));
 
                     //Se o registro ainda não existe na tabela PCCOTAP
                     if (Convert.ToInt32(dt.Rows[0]["CONT"]) == 0)
@@ -609,7 +604,7 @@ namespace BrateVel
                                         row["PUNIT"].ToString().Replace(".", ",") + "|" +
                                         row["PUNITATAC"].ToString().Replace(".", ",") + Environment.NewLine);
                     }
-                    File.WriteAllText($@"{@"c:/temp"}\{"DataTable"}.txt", stblinha.ToString());
+                    File.WriteAllText(@"c:/temp\DataTable.txt", stblinha.ToString());
                 }
 
                 catch (Exception)

@@ -23,7 +23,6 @@ namespace BrateVel
 
         private OracleConnection GetConnection()
         {
-            DataTable dtTmp = new DataTable();
             String strConexao = System.Configuration.ConfigurationManager.ConnectionStrings["Conex"].ConnectionString;
             // The configured string is stored encrypted by the configuration page, with
             // Criptografia's key, and must be decrypted with the same class before it can be used.
@@ -205,7 +204,6 @@ namespace BrateVel
         {
             if (conexaoBD == null) conexaoBD = GetConnection();
             OracleConnection conexao = conexaoBD;
-            DataTable dt = new DataTable();
             if (conexao.State != ConnectionState.Open) conexao.Open();
             OracleCommand command = conexao.CreateCommand();
             if (transacao != null) command.Transaction = transacao;

@@ -154,8 +154,7 @@ namespace BrateVel
                                                              GROUP BY pcclient.codcli) tab";
 
                     
-                    DataTable TabelaLimiteCob = null;
-                    TabelaLimiteCob = bd.ExecutaComando(string.Format(comandoLimiteAbatidoCobranca, TabelaClient.Rows[0]["CODCLI"].ToString()));
+                    DataTable TabelaLimiteCob = bd.ExecutaComando(string.Format(comandoLimiteAbatidoCobranca, TabelaClient.Rows[0]["CODCLI"].ToString()));
                     try
                     {
                         CUSTOMER.LIMITECREDITO = Convert.ToInt32(TabelaLimiteCob.Rows[0]["SALDO"].ToString());
@@ -167,8 +166,7 @@ namespace BrateVel
 
                     if (CUSTOMER.TIPO == "01" || CUSTOMER.TIPO == "02")
                     {
-                        DataTable TabelaLimiteCobEspecifico = null;
-                        TabelaLimiteCobEspecifico = bd.ExecutaComando(string.Format(comandoLimiteExclusivoConvenio, TabelaClient.Rows[0]["CODCLI"].ToString()));
+                        DataTable TabelaLimiteCobEspecifico = bd.ExecutaComando(string.Format(comandoLimiteExclusivoConvenio, TabelaClient.Rows[0]["CODCLI"].ToString()));
                         try
                         {
                             CUSTOMER.LIMITEPERIODO = Convert.ToInt32(TabelaLimiteCobEspecifico.Rows[0]["VL_LIMITE"].ToString());

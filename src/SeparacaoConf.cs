@@ -387,7 +387,7 @@ namespace BrateVel
                             sCommandExecute = string.Format(@"select codauxiliar from pcpedi where numped = {0} and numcar = {1}", key, NumeroSql(listPedidos[key].Rows[0]["NumCar"].ToString()));
 
                             Uteis.Log("ProcessaSeparacao", "Consultando Codauxiliar do pedido");
-                            Uteis.Log("ProcessaSeparacao", "comando: " + sCommandExecute.ToString());
+                            Uteis.Log("ProcessaSeparacao", "comando: " + sCommandExecute);
                             Uteis.Log("ProcessaSeparacao", "Qt. registros pedido= " + listPedidos[key].Rows.Count.ToString());
 
                             foreach (DataRow drItemPedido in listPedidos[key].Rows)
@@ -746,7 +746,7 @@ namespace BrateVel
             }
             catch (System.Exception)
             {
-                throw new System.Exception(string.Format("Falha ao realizar o Cancelamento do Pedido: {0}", numped.ToString()));
+                throw new System.Exception(string.Format("Falha ao realizar o Cancelamento do Pedido: {0}", numped));
             }
             return true;
 
@@ -803,10 +803,9 @@ namespace BrateVel
                     Uteis.Log("ProcessaSeparacao", string.Format("Produto: {0} Numseq: {1}", drCortePedido["CODPROD"].ToString(), drCortePedido["NUMSEQ"].ToString()));
 
                     #region Alterar a Quantidade no pedido
-                    string sCommandAlter = "";
                     // The match includes NUMSEQ, so a product on two lines of the order is cut per
                     // line.
-                    sCommandAlter = string.Format(@"UPDATE PCPEDI SET QTORIG = QT,
+                    string sCommandAlter = string.Format(@"UPDATE PCPEDI SET QTORIG = QT,
                                                               QT = {0}
                                                         WHERE NUMPED = {1}
                                                           AND CODPROD = {2}
@@ -827,11 +826,10 @@ namespace BrateVel
                                     drCortePedido["NUMCAR"].ToString(), drCortePedido["NUMPED"].ToString(), drCortePedido["CODFUNCSEP"].ToString(), drCortePedido["PVENDA"].ToString().Replace(",", "."), 
                                     drCortePedido["CODFILIAL"].ToString(), drCortePedido["QT"].ToString(), drCortePedido["QTFALTA"].ToString(), drCortePedido["CODCLI"].ToString(), 
                                     drCortePedido["CODUSUR"].ToString(), drCortePedido["CODFUNCCONF"].ToString(), drCortePedido["CODFUNCSEP"].ToString()));
-                    string sCommandInsert = "";
                     
                         // The QTORIG column receives the pre-cut QT from the read. The CODFUNC
                         // column receives the picker.
-                        sCommandInsert = string.Format(@"INSERT INTO PCCORTEI
+                        string sCommandInsert = string.Format(@"INSERT INTO PCCORTEI
                             (CODPROD,                                       
                              QTSEPARADA,                                    
                              QTCORTADA,                                     
@@ -910,7 +908,7 @@ namespace BrateVel
             }
             catch (System.Exception)
             {
-                throw new System.Exception(string.Format("Falha ao realizar o Corte do Pedido: {0}", numped.ToString()));
+                throw new System.Exception(string.Format("Falha ao realizar o Corte do Pedido: {0}", numped));
             }
             return true;
         }
@@ -924,18 +922,16 @@ namespace BrateVel
         {
             try
             {
-                Uteis.Log("ProcessaSeparacao", 
-                    string.Format(@"Alteração da RESERVA do pedido!", 
-                                                        numped, codprod.ToString(), numseq.ToString(), operacao));
+                Uteis.Log("ProcessaSeparacao", "Alteração da RESERVA do pedido!");
 
                 // Cria AS propriedades que serão passadas como parâmetros para a procedure
                 List<ParamProcedure> dadosProcedure = new List<ParamProcedure>();
                 Uteis.Log("ProcessaSeparacao", "Executar Procedure");
                 dadosProcedure.Add(new ParamProcedure() { nome = "retVal", direcao = System.Data.ParameterDirection.ReturnValue, tipo = OracleDbType.Varchar2 });
-                dadosProcedure.Add(new ParamProcedure() { nome = "pnIDENTIFICADOR", direcao = System.Data.ParameterDirection.Input, tipo = OracleDbType.Varchar2, valor = numped.ToString() }); // Numped
+                dadosProcedure.Add(new ParamProcedure() { nome = "pnIDENTIFICADOR", direcao = System.Data.ParameterDirection.Input, tipo = OracleDbType.Varchar2, valor = numped }); // Numped
                 dadosProcedure.Add(new ParamProcedure() { nome = "pnCODPROD", direcao = System.Data.ParameterDirection.Input, tipo = OracleDbType.Decimal, valor = codprod.ToString() }); // codprod
                 dadosProcedure.Add(new ParamProcedure() { nome = "pnNUMSEQ", direcao = System.Data.ParameterDirection.Input, tipo = OracleDbType.Decimal, valor = numseq.ToString() }); // numseq
-                dadosProcedure.Add(new ParamProcedure() { nome = "psOPERACAO", direcao = System.Data.ParameterDirection.Input, tipo = OracleDbType.Varchar2, valor = operacao.ToString() });
+                dadosProcedure.Add(new ParamProcedure() { nome = "psOPERACAO", direcao = System.Data.ParameterDirection.Input, tipo = OracleDbType.Varchar2, valor = operacao });
                 dadosProcedure.Add(new ParamProcedure() { nome = "psMSG_RETORNO", direcao = System.Data.ParameterDirection.Output, tipo = OracleDbType.Varchar2 }); // mensagem
 
                 // Taken from the Codfunc field, not from a parameter. An empty value is passed
@@ -956,7 +952,7 @@ namespace BrateVel
             }
             catch (System.Exception e)
             {
-                throw new System.Exception(string.Format(@"Falha ao alterar a reserva do pedido: {0} Erro : {1} ", numped.ToString(), e.Message));
+                throw new System.Exception(string.Format(@"Falha ao alterar a reserva do pedido: {0} Erro : {1} ", numped, e.Message));
             }
         }
     }

@@ -75,7 +75,7 @@ namespace BrateVel
                 ConfirmaSenha.Focus();
             }
 
-            if (!rx.IsMatch(Divisor.Text) && (Divisor.Text.ToUpper() != "." && Divisor.Text.ToUpper() != ","))
+            if (!rx.IsMatch(Divisor.Text) && (Divisor.Text != "." && Divisor.Text != ","))
             {
                 ListaErro.Items.Add("Divisor inválido, divisor pode ser apenas . ou , Atual: " + Divisor.Text);
                 erro = true;
