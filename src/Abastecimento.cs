@@ -366,7 +366,7 @@ namespace BrateVel
             return dtRetorno;
         }
 
-        public DataTable ConsultarParametroUsaLocalAbastecimentro()
+        public DataTable ConsultarParametroUsaLocalArmazenagem()
         {
 
             BancoDados bd = new BancoDados();
@@ -381,7 +381,7 @@ namespace BrateVel
 
         public bool USALOCALARMAZENAGEM()
         {
-            DataTable dt = ConsultarParametroUsaLocalAbastecimentro();
+            DataTable dt = ConsultarParametroUsaLocalArmazenagem();
 
             // Returns true only for exactly "S"; no row or any other value gives false.
             if (dt.Rows.Count > 0 && dt.Rows[0]["VALOR"].ToString() == "S")

@@ -109,7 +109,7 @@ namespace BrateVel
                                  and pcprodut.descricao like '%' || :descricao || '%'";
 
             DataTable Retorno = BD.ExecutaComando(Comando, new OracleParameter("numbonus", numbonus), new OracleParameter("descricao", descricao.ToUpper()));
-                Uteis.Log("TETE", Comando + " - " + numbonus + " - " + descricao.ToUpper());
+                Uteis.Log("RecuperaBonusDescricao", Comando + " - " + numbonus + " - " + descricao.ToUpper());
 
             Retorno.TableName = "BONUS";
             return Retorno;

@@ -489,7 +489,7 @@ namespace BrateVel
                 {
                     Uteis.Log("RecuperaInformacao", "Recuperando parametro usaLocalArmazenagem...");
                     var Abastecimento = new Abastecimento();
-                    result.Tabela = Abastecimento.ConsultarParametroUsaLocalAbastecimentro();
+                    result.Tabela = Abastecimento.ConsultarParametroUsaLocalArmazenagem();
                 }
                 else if (dados.Nome == "Fornecedor")
                 {

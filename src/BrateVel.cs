@@ -275,12 +275,12 @@ namespace BrateVel
                 final = (numCarga * 1000).ToString();
             }
 
-            string teste =
+            string sql =
                 "SELECT  * FROM (SELECT  q.*, rownum rn  FROM (" +
                 SQLProduto.ObterSQL_CARGA_PRODUTO(codfilial) +
                 " ) q ) WHERE rn BETWEEN " + inicio + " and " + final + " ";
-            Uteis.Log("ConsultaProduto", teste);
-            DataTable dt = bd.ExecutaComando(teste);
+            Uteis.Log("ConsultaProduto", sql);
+            DataTable dt = bd.ExecutaComando(sql);
 
             dt.TableName = "PRODUTO";
             return dt;
@@ -310,13 +310,13 @@ namespace BrateVel
                 final = (numCarga * 5000).ToString();
             }
 
-            string teste =
+            string sql =
                 "SELECT  * FROM (SELECT  q.*, rownum rn  FROM (" +
                 SQLProduto.ObterSQL_PRECO_AUX(codfilial) +
                 " ) q ) WHERE rn BETWEEN " + inicio + " and " + final + " ";
 
-            Uteis.Log("ConsultaPrecoAux", teste);
-            DataTable dt = bd.ExecutaComando(teste);
+            Uteis.Log("ConsultaPrecoAux", sql);
+            DataTable dt = bd.ExecutaComando(sql);
 
             dt.TableName = "PRECOAUX";
             return dt;

@@ -60,9 +60,9 @@ namespace BrateVel
 
             BancoDados conn = new BancoDados();
 
-            string comando1 = @"select count(1) cont from pcembalagem where codfilial = :codfilial and codauxiliar = :codauxiliar";
+            string comando = @"select count(1) cont from pcembalagem where codfilial = :codfilial and codauxiliar = :codauxiliar";
 
-            return Convert.ToInt32(conn.ExecutaComando(comando1, new OracleParameter("codfilial", codfilial), new OracleParameter("codauxiliar", codauxiliar)).Rows[0]["cont"].ToString());
+            return Convert.ToInt32(conn.ExecutaComando(comando, new OracleParameter("codfilial", codfilial), new OracleParameter("codauxiliar", codauxiliar)).Rows[0]["cont"].ToString());
         }
 
         /// <summary>The packaging's values, as the insert and the update above take them.</summary>

@@ -591,11 +591,11 @@ namespace BrateVel
                         }
                         // With no quantity to add, the row changes nothing.
                         if (string.IsNullOrEmpty(setqt)) setqt = "SET I.QT1 = I.QT1";
-                        string rule = "";
+                        string comandoInventario = "";
                         // Se produto endereçado, aplica o comando com código do local, caso contrário aplica sem o código do local.
                         if (IsEnderecado)
                         {
-                            rule = String.Format(comando, setqt);
+                            comandoInventario = String.Format(comando, setqt);
 
                             string queryLog = "select * from pcinventrot where codprod = :codprod and numinvent = :numinvent and codfilial = :codfilial and codlocal = :codlocal";
                             DataTable dtLog = bd.ExecutaComando(queryLog, 
@@ -622,7 +622,7 @@ namespace BrateVel
                         }
                         else
                         {
-                            rule = String.Format(comando, setqt);
+                            comandoInventario = String.Format(comando, setqt);
 
                             string queryLog = "select * from pcinventrot where codprod = :codprod and numinvent = :numinvent and codfilial = :codfilial";
                             DataTable dtLog = bd.ExecutaComando(queryLog,
@@ -649,8 +649,8 @@ namespace BrateVel
                         Uteis.Log("ProcessaInventario", "QtEstGer = " + estoque.Rows[0]["QTESTGER"].ToString());
                         Uteis.Log("ProcessaInventario", "QtReserv = " + estoque.Rows[0]["QTRESERV"].ToString());
                         Uteis.Log("ProcessaInventario", "QtIndeiz = " + estoque.Rows[0]["QTINDENIZ"].ToString());
-                        Uteis.Log("ProcessaInventario", "Comando = " + rule);
-                        bd.ExecutaComando(rule, parametros.ToArray());
+                        Uteis.Log("ProcessaInventario", "Comando = " + comandoInventario);
+                        bd.ExecutaComando(comandoInventario, parametros.ToArray());
                         Qtde++;
                     }
                     catch (Exception ex)
