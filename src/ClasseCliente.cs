@@ -22,8 +22,8 @@ namespace BrateVel
         public string permiteparcconvenio { get; set; }  // SN - s/n
         public int qtmaxparcconvenio { get; set; }
         public int vlrminparcconvenio { get; set; }
-        public string tipocliente { get; set; }   // TIPOCLIENTE: J= Pessoa Juridica F= Pessoa Fisica A= Aluno E= Empresa de CafÃ©
-        public string liberadovenda { get; set; }   // LIBERADOVENDA: S= Sim N= NÃ£o
+        public string tipocliente { get; set; }   // TIPOCLIENTE: J= Pessoa Juridica F= Pessoa Fisica A= Aluno E= Empresa de Café
+        public string liberadovenda { get; set; }   // LIBERADOVENDA: S= Sim N= Não
         public int limitecredito { get; set; }   // LIMCREDCONVENIO
         public int limiteperiodo { get; set; }   // LIMITEPERIODO
         public int saldoperiodo { get; set; } //SALDOPERIODO
