@@ -1,1 +1,1 @@
-<%@ Application Inherits="Parametricao.Global" Language="C#" %>
+<%@ Application Inherits="Parametrizacao.Global" Language="C#" %>

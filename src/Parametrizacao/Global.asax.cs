@@ -3,7 +3,7 @@ using System.Web;
 using System.Web.Security;
 using System.Web.SessionState;
 
-namespace Parametricao
+namespace Parametrizacao
 {
     /// <summary>
     /// Every application and session event handler is empty; nothing runs on these events.

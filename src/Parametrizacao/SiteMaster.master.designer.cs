@@ -1,4 +1,4 @@
-namespace Parametricao
+namespace Parametrizacao
 {
 
 

@@ -4,7 +4,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 
-namespace Parametricao
+namespace Parametrizacao
 {
     public partial class SiteMaster : System.Web.UI.MasterPage
     {
